@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Awake is empty, so this component adds no behaviour of its own.
+/// </summary>
+public class CoinManager : MonoBehaviour {
+
+	void Awake () 
+	{
+	}
+}

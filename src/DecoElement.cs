@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DecoElement : MonoBehaviour 
+{
+	/// <summary>
+	/// Same key type as DecoBuilder.decoCategoryDefinitions.
+	/// </summary>
+	public decoCategoryName categoryName;
+}
