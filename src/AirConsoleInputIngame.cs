@@ -170,7 +170,7 @@ public class AirConsoleInputIngame : MonoBehaviour
 				// input is blocked.
 				if ((string)message["action"] == "self-destruct")// debug only
 				{
-					gameLogic.playerVehiclesByDeviceId[deviceId].GetHit(1000, causeOfDamage.SELFDESTRUCT, Vector3.zero, cc: null);
+					gameLogic.playerVehiclesByDeviceId[deviceId].GetHit(1000, causeOfDamage.SELFDESTRUCT, Vector3.zero, pvpDmgSource: null);
 					gameLogic.Pause(false, false, false); ;
 					AirConsole.instance.SetCustomDeviceState(GameStateManager.NewScene(AirConsole.instance.GetCustomDeviceState(), "Ingame"));
 				}

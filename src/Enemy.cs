@@ -497,7 +497,7 @@ public class Enemy : A_Weapon
 	{
 		if (type == enemyType.MELEE)
 		{
-			if (size == enemySize.NORMAL)
+			if (size == enemySize.SMALL)
 			{
 				attackRange = 23f;
 				viewRange = 800f;
@@ -560,7 +560,7 @@ public class Enemy : A_Weapon
 		}
 		else if (type == enemyType.RANGED)
 		{
-			if (size == enemySize.NORMAL)
+			if (size == enemySize.SMALL)
 			{
 				switch (enemyLevel)
 				{

@@ -12,7 +12,7 @@ public class Int_Tower : A_InteractiveElement {
     public override void AdjustForPlayerNumber(int players)
     {
         tower.SetHP(players);
-        if(tower.isTowerType == towerType.TOWER)
+        if(tower.isTowerType == towerType.MISSILE)
         {
             //fire cooldown is random, this determines the range
             tower.fireCooldown = Random.Range(tower.minFireCooldownPerPlayerNumber[players - 1], tower.minFireCooldownPerPlayerNumber[players - 1] * 1.2f);

@@ -91,7 +91,7 @@ public class Laser : A_Weapon {
                 else if (hit.collider.gameObject.tag == "Player") {
                     // Player hits go through the parent Vehicle and apply friendly fire without
                     // checking allowFriendlyFire.
-                    hit.collider.transform.parent.GetComponent<Vehicle>().GetHit(missilePower, Vehicle.causeOfDamage.FRIENDLYFIRE, transform.position, true, vehicle);
+                    hit.collider.transform.parent.GetComponent<Vehicle>().GetHit(missilePower, causeOfDamage.FRIENDLYFIRE, transform.position, true, vehicle);
                 }
             }
             else {

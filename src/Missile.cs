@@ -77,18 +77,18 @@ public class Missile : MonoBehaviour {
                 // Player shells hurt vehicles only when friendly fire is allowed; tower and enemy
                 // shells use their own power field.
                 if (type == missileType.PLAYER && spawnedFrom.vehicle.allowFriendlyFire) {
-                    collision.gameObject.GetComponent<Vehicle>().GetHit(spawnedFrom.missilePower, Vehicle.causeOfDamage.FRIENDLYFIRE, spawnedFrom.transform.position, true, spawnedFrom.vehicle);
+                    collision.gameObject.GetComponent<Vehicle>().GetHit(spawnedFrom.missilePower, causeOfDamage.FRIENDLYFIRE, spawnedFrom.transform.position, true, spawnedFrom.vehicle);
                     hitVeh = collision.gameObject.transform;
 
-                    if (spawnedFrom.isWeaponType == A_Weapon.WeaponType.HOWITZER) {
+                    if (spawnedFrom.isWeaponType == WeaponType.HOWITZER) {
                         collision.gameObject.GetComponent<Vehicle>().HitByHowitzerExplosion(transform.position, rb.velocity.magnitude);
                     }
                 }
                 else if (type == missileType.TOWER) {
-                    collision.gameObject.GetComponent<Vehicle>().GetHit(power, Vehicle.causeOfDamage.MISSILETOWER, spawnedFrom.transform.position, false, null);
+                    collision.gameObject.GetComponent<Vehicle>().GetHit(power, causeOfDamage.MISSILETOWER, spawnedFrom.transform.position, false, null);
                 }
                 else if (type == missileType.ENEMY) {
-                    collision.gameObject.GetComponent<Vehicle>().GetHit(power, Vehicle.causeOfDamage.RANGEDENEMY, spawnedFrom.transform.position, false, null);
+                    collision.gameObject.GetComponent<Vehicle>().GetHit(power, causeOfDamage.RANGEDENEMY, spawnedFrom.transform.position, false, null);
                 }
             }
 
@@ -108,7 +108,7 @@ public class Missile : MonoBehaviour {
                     spawnedFrom.impactAudioSrc.PlayOneShot(enemy.gl.sfx.EnemyRangedImpact(enemy.size));
                 }
 
-                if (spawnedFrom.isWeaponType == A_Weapon.WeaponType.HOWITZER) {
+                if (spawnedFrom.isWeaponType == WeaponType.HOWITZER) {
                     // Howitzer blast: every collider within radius, 7 by default, takes
                     // indirectMissilePower.
                     Collider[] colliders = Physics.OverlapSphere(transform.position, radius);
@@ -146,7 +146,7 @@ public class Missile : MonoBehaviour {
                             }
                             else if (hit.gameObject.tag == "Player" && spawnedFrom.vehicle.allowFriendlyFire) {
                                 if (!hitVehicles.Contains(hit.transform.parent)) {
-                                    hit.transform.parent.GetComponent<Vehicle>().GetHit(spawnedFrom.indirectMissilePower, Vehicle.causeOfDamage.FRIENDLYFIRE, spawnedFrom.transform.position, true, spawnedFrom.vehicle);
+                                    hit.transform.parent.GetComponent<Vehicle>().GetHit(spawnedFrom.indirectMissilePower, causeOfDamage.FRIENDLYFIRE, spawnedFrom.transform.position, true, spawnedFrom.vehicle);
                                     hitVehicles.Add(hit.transform.parent);
                                 }
                                 else {

@@ -77,7 +77,7 @@ public class SceneController : MonoBehaviour {
     /// Loading the scene that is already active is refused unless allowSameScene is set. While a
     /// load is in progress, further requests are dropped.
     /// </summary>
-    public void LoadSceneWithDelay(string sceneName, bool allowAd, bool allowSameScene = false, bool forceAllowInput = false) {
+    public void LoadSceneWithDelay(string sceneName, bool allowAd = false, bool allowSameScene = false, bool forceAllowInput = false) {
         if (SceneManager.GetActiveScene().name != sceneName || allowSameScene) {
             Debug.LogWarning("load scene " + sceneName + ". sceneIsLoading: " + sceneIsLoading + ", force allow input: " + forceAllowInput);
             if (!sceneIsLoading) {

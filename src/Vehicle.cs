@@ -543,7 +543,7 @@ public class Vehicle : MonoBehaviour
         }
     }
 
-    public void GetHit(float damage, causeOfDamage damageSource, Vector3 positionOfHitOrigin, bool isFriendlyFire, Vehicle pvpDmgSource = null)
+    public void GetHit(float damage, causeOfDamage damageSource, Vector3 positionOfHitOrigin, bool isFriendlyFire = false, Vehicle pvpDmgSource = null)
     {
         if (damage > 0)
         {
@@ -801,7 +801,7 @@ public class Vehicle : MonoBehaviour
 
     }
 
-    public IEnumerator ResetAni(string name, float wait, bool boolValue, int intValue)
+    public IEnumerator ResetAni(string name, float wait, bool boolValue = false, int intValue = 0)
     {
         yield return new WaitForSeconds(wait);
         // IdleVar is an integer parameter and is reset with intValue; every other name is treated

@@ -1,0 +1,281 @@
+// Stand-in for the Unity engine: plain physics. Colliders have world bounds (box and sphere from
+// their size and the transform); rays and overlaps test enabled colliders of active objects;
+// rigidbodies integrate forces (no gravity, no contact response) and raise trigger and collision
+// messages when their colliders start or stop overlapping others.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum RigidbodyConstraints { None = 0, FreezeRotation = 112, FreezeAll = 126 }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+    public struct LayerMask
+    {
+        public int value;
+        public static implicit operator int(LayerMask m) => m.value;
+        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
+        public static int GetMask(params string[] names) => names.Aggregate(0, (m, n) => m | (1 << NameToLayer(n)));
+        public static int NameToLayer(string name) => name == "Ignore Raycast" ? 2 : name == "Default" ? 0 : Math.Abs(name.GetHashCode() % 24) + 8;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+        public Material sharedMaterial;
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        internal virtual void AttachDefaults() { }
+        internal bool Live => enabled && !destroyed && gameObject != null && !gameObject.destroyed && gameObject.activeInHierarchy;
+        public virtual Bounds bounds => Physics.BoxBounds(transform, Vector3.zero, Vector3.one);
+        public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
+        internal virtual bool Overlaps(Collider o) => bounds.Intersects(o.bounds);
+        internal virtual bool Raycast(Ray ray, out float distance) => bounds.IntersectRay(ray, out distance);
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+        public override Bounds bounds => Physics.BoxBounds(transform, center, size);
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center;
+        public float radius = 0.5f;
+        internal Vector3 WorldCenter => transform.TransformPoint(center);
+        internal float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
+        public override Bounds bounds => new Bounds(WorldCenter, Vector3.one * WorldRadius * 2);
+        internal override bool Overlaps(Collider o)
+        {
+            if (o is SphereCollider s) return (s.WorldCenter - WorldCenter).magnitude <= s.WorldRadius + WorldRadius;
+            return o.bounds.SqrDistance(WorldCenter) <= WorldRadius * WorldRadius;
+        }
+        internal override bool Raycast(Ray ray, out float distance)
+        {
+            Vector3 oc = ray.origin - WorldCenter;
+            float b = Vector3.Dot(oc, ray.direction), c = oc.sqrMagnitude - WorldRadius * WorldRadius, disc = b * b - c;
+            distance = 0;
+            if (disc < 0) return false;
+            float t = -b - Mathf.Sqrt(disc);
+            if (t < 0) t = -b + Mathf.Sqrt(disc);
+            distance = t;
+            return t >= 0;
+        }
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center;
+        public float radius = 0.5f, height = 2f;
+        public override Bounds bounds => Physics.BoxBounds(transform, center, new Vector3(radius * 2, height, radius * 2));
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh;
+        public bool convex;
+    }
+
+    public class Rigidbody : Component
+    {
+        public float mass = 1f, drag, angularDrag = 0.05f;
+        public Vector3 velocity, angularVelocity;
+        public bool useGravity = true, isKinematic;
+        public RigidbodyConstraints constraints;
+        public CollisionDetectionMode collisionDetectionMode;
+        public RigidbodyInterpolation interpolation;
+        internal Vector3 force;
+        public Vector3 centerOfMass;
+        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
+        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
+        {
+            switch (mode)
+            {
+                case ForceMode.Force: force += f / mass; break;
+                case ForceMode.Acceleration: force += f; break;
+                case ForceMode.Impulse: velocity += f / mass; break;
+                default: velocity += f; break;
+            }
+        }
+        public void AddRelativeForce(Vector3 f, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(f), mode);
+        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public void MovePosition(Vector3 p) => transform.position = p;
+        public void Sleep() { velocity = Vector3.zero; }
+        public void WakeUp() { }
+    }
+
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; internal set; }
+        public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
+        public float distance { get; internal set; }
+        public Transform transform => collider?.transform;
+        public Rigidbody rigidbody => collider?.attachedRigidbody;
+    }
+
+    public class ContactPoint { public Vector3 point, normal; }
+
+    public class Collision
+    {
+        public Collider collider { get; internal set; }
+        public GameObject gameObject => collider.gameObject;
+        public Transform transform => collider.transform;
+        public Rigidbody rigidbody => collider.attachedRigidbody;
+        public Vector3 relativeVelocity { get; internal set; }
+        public ContactPoint[] contacts { get; internal set; }
+        public ContactPoint GetContact(int i) => contacts[i];
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = ~0, IgnoreRaycastLayer = 1 << 2;
+        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+        public static bool queriesHitTriggers = true;
+        static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
+        static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
+        static Dictionary<(int, int), (Collider a, Collider b, bool trigger)> touching = new Dictionary<(int, int), (Collider, Collider, bool)>();
+
+        internal static void Reset() { ignored.Clear(); ignoredLayers.Clear(); touching.Clear(); }
+
+        internal static Bounds BoxBounds(Transform t, Vector3 center, Vector3 size)
+        {
+            var b = new Bounds(t.TransformPoint(center), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(t.TransformPoint(center + Vector3.Scale(size * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+            return b;
+        }
+
+        static (int, int) Key(Collider a, Collider b) => a.GetInstanceID() < b.GetInstanceID() ? (a.GetInstanceID(), b.GetInstanceID()) : (b.GetInstanceID(), a.GetInstanceID());
+
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
+        {
+            if (a == null || b == null) return;
+            if (ignore) ignored.Add(Key(a, b)); else ignored.Remove(Key(a, b));
+        }
+        public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
+        {
+            var k = a < b ? (a, b) : (b, a);
+            if (ignore) ignoredLayers.Add(k); else ignoredLayers.Remove(k);
+        }
+
+        static IEnumerable<Collider> AllLive() =>
+            GameObject.all.ToArray().Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider>()).Where(c => c.Live);
+
+        static bool Query(Collider c, int mask, QueryTriggerInteraction q) =>
+            (mask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers));
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var ray = new Ray(origin, direction);
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in AllLive())
+            {
+                if (!Query(c, layerMask, q)) continue;
+                // as in Unity, a ray that starts inside a collider does not hit it
+                if (c.bounds.Contains(origin)) continue;
+                if (c.Raycast(ray, out float d) && d <= maxDistance)
+                    hits.Add(new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d), normal = -ray.direction });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            RaycastHit[] all = RaycastAll(origin, direction, maxDistance, layerMask, q);
+            hit = all.FirstOrDefault();
+            return all.Length > 0;
+        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(origin, direction, out _, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
+
+        /// <summary>A ray against colliders grown by the radius.</summary>
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var ray = new Ray(origin, direction);
+            hit = default;
+            float best = float.PositiveInfinity;
+            foreach (Collider c in AllLive())
+            {
+                if (!Query(c, layerMask, q)) continue;
+                Bounds b = c.bounds;
+                if (b.SqrDistance(origin) <= radius * radius) continue;
+                b.extents += Vector3.one * radius;
+                if (b.IntersectRay(ray, out float d) && d <= maxDistance && d < best)
+                {
+                    best = d;
+                    hit = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d), normal = -ray.direction };
+                }
+            }
+            return best < float.PositiveInfinity;
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            AllLive().Where(c => Query(c, layerMask, q) && c.bounds.SqrDistance(position) <= radius * radius)
+                     .OrderBy(c => c.bounds.SqrDistance(position)).ToArray();
+
+        /// <summary>One fixed step: integrate rigidbodies, then raise enter/exit messages.</summary>
+        internal static void Step(float dt)
+        {
+            var bodies = GameObject.all.ToArray().Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).Where(r => !r.destroyed).ToList();
+            foreach (Rigidbody rb in bodies)
+            {
+                if (rb.isKinematic) { rb.force = Vector3.zero; continue; }
+                rb.velocity += rb.force * dt;
+                rb.force = Vector3.zero;
+                rb.velocity *= Mathf.Clamp01(1f - rb.drag * dt);
+                rb.transform.position += rb.velocity * dt;
+            }
+            var live = AllLive().ToList();
+            var now = new Dictionary<(int, int), (Collider a, Collider b, bool trigger)>();
+            foreach (Rigidbody rb in bodies)
+            {
+                foreach (Collider a in rb.GetComponentsInChildren<Collider>().Where(c => c.Live && c.attachedRigidbody == rb))
+                    foreach (Collider b in live)
+                    {
+                        if (b.attachedRigidbody == rb) continue;
+                        var key = Key(a, b);
+                        if (now.ContainsKey(key) || ignored.Contains(key)) continue;
+                        int la = a.gameObject.layer, lb = b.gameObject.layer;
+                        if (ignoredLayers.Contains(la < lb ? (la, lb) : (lb, la))) continue;
+                        if (a.Overlaps(b)) now[key] = (a, b, a.isTrigger || b.isTrigger);
+                    }
+            }
+            var previous = touching;
+            touching = now;
+            foreach (var kv in now)
+                if (!previous.ContainsKey(kv.Key)) Notify(kv.Value.a, kv.Value.b, kv.Value.trigger ? "OnTriggerEnter" : "OnCollisionEnter");
+            foreach (var kv in previous)
+                if (!now.ContainsKey(kv.Key) && kv.Value.trigger && kv.Value.a.Live && kv.Value.b.Live) Notify(kv.Value.a, kv.Value.b, "OnTriggerExit");
+        }
+
+        static void Notify(Collider a, Collider b, string message)
+        {
+            Send(a, b, message);
+            Send(b, a, message);
+        }
+
+        static void Send(Collider self, Collider other, string message)
+        {
+            object arg = other;
+            if (message == "OnCollisionEnter")
+            {
+                Rigidbody ra = self.attachedRigidbody, rb = other.attachedRigidbody;
+                Vector3 p = other.bounds.ClosestPoint(self.transform.position);
+                arg = new Collision { collider = other, relativeVelocity = (rb?.velocity ?? Vector3.zero) - (ra?.velocity ?? Vector3.zero), contacts = new[] { new ContactPoint { point = p, normal = (self.transform.position - p).normalized } } };
+            }
+            EngineHost.SendToObject(self.gameObject, message, arg);
+            Rigidbody body = self.attachedRigidbody;
+            if (body != null && body.gameObject != self.gameObject) EngineHost.SendToObject(body.gameObject, message, arg);
+        }
+    }
+}
