@@ -23,7 +23,7 @@ public static class LeanTween
 
     static LTDescr Start(GameObject go, Color to, bool alphaOnly, float time)
     {
-        if (!hooked) { hooked = true; EngineHost.onFrameEnd += Tick; }
+        if (!hooked) { hooked = true; EngineHost.tick += Tick; }
         running.RemoveAll(d => d.target == go);
         var d = new LTDescr { target = go, from = Get(go), to = to, alphaOnly = alphaOnly, time = time };
         running.Add(d);

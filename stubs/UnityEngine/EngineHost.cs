@@ -20,6 +20,8 @@ namespace UnityEngine
         static float fixedAccumulator;
         /// <summary>Runs once a frame after LateUpdate (tweens and fades hook in here).</summary>
         public static event Action onFrameEnd;
+        /// <summary>The stand-ins' own per-frame work (fades); kept across Reset.</summary>
+        internal static event Action tick;
         internal static readonly List<Action> frameTasks = new List<Action>();
 
         /// <summary>Runs frames until the given simulated (unscaled) seconds have passed.</summary>
@@ -35,6 +37,9 @@ namespace UnityEngine
             for (float t = 0; t < maxSeconds; t += frameTime) { if (condition()) return true; Frame(); }
             return condition();
         }
+
+        /// <summary>Keeps the object inactive as a prefab stand-in: Instantiate gives live copies.</summary>
+        public static void MarkTemplate(GameObject go) { go.SetActive(false); go.template = true; }
 
         /// <summary>Forgets every object, scene and time, for a fresh start.</summary>
         public static void Reset()
@@ -68,6 +73,7 @@ namespace UnityEngine
             SceneManager.ProcessLoads();
             foreach (MonoBehaviour b in Live()) Send(b, "LateUpdate");
             foreach (Action a in frameTasks.ToArray()) Guard(a);
+            tick?.Invoke();
             onFrameEnd?.Invoke();
             ResumeCoroutines(Wait.EndOfFrame);
             ProcessDestroys();

@@ -79,6 +79,8 @@ namespace UnityEngine
             {
                 copy = Cloner.CopyHierarchy(src, map);
                 copy.name = src.name + "(Clone)";
+                // a template stands for a prefab asset: its copies are live
+                if (src.template) copy.selfActive = true;
                 Cloner.RemapAll(map);
                 if (parent != null) copy.transform.SetParent(parent, false);
                 if (pos.HasValue) { copy.transform.position = pos.Value; copy.transform.rotation = rot.Value; }
@@ -109,7 +111,9 @@ namespace UnityEngine
 
         internal static object ShallowCopy(object o)
         {
-            object c = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(o.GetType());
+            Type t = o.GetType();
+            object c = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
             foreach (FieldInfo fi in Fields(o.GetType())) fi.SetValue(c, fi.GetValue(o));
             return c;
         }
@@ -199,7 +203,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal static int NextId() => new Object().GetInstanceID();
         internal readonly List<Component> components = new List<Component>();
-        internal bool selfActive = true, keep;
+        internal bool selfActive = true, keep, template;
         internal Scene ownerScene;
         public string tag = "Untagged";
         public int layer;
@@ -380,6 +384,7 @@ namespace UnityEngine
                 localScale = new Vector3(ps.x == 0 ? 0 : ws.x / ps.x, ps.y == 0 ? 0 : ws.y / ps.y, ps.z == 0 ? 0 : ws.z / ps.z);
             }
             bool nowActive = gameObject.activeInHierarchy;
+            if (EngineHost.holdAwake > 0) return;
             if (wasActive && !nowActive) EngineHost.Deactivate(gameObject, true);
             else if (!wasActive && nowActive) EngineHost.Activate(gameObject);
         }

@@ -44,7 +44,7 @@ namespace UnityEngine.UI
 
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
-            if (!hooked) { hooked = true; EngineHost.onFrameEnd += Tick; }
+            if (!hooked) { hooked = true; EngineHost.tick += Tick; }
             fadeFrom = renderer.alpha; fadeTo = alpha; fadeTime = duration; fadeElapsed = 0; fadeUnscaled = ignoreTimeScale;
             if (duration <= 0) { renderer.alpha = alpha; fading.Remove(this); return; }
             if (!fading.Contains(this)) fading.Add(this);

@@ -1,0 +1,128 @@
+// Inactive templates the scripts Instantiate: the tank with its four weapons and their shells,
+// and the drop ship. Built once per scene load, kept inactive, handed to the scripts.
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Templates
+{
+    public static readonly Color[] playerColors = {
+        Color.red, Color.blue, Color.green, Color.yellow, Color.cyan, Color.magenta, Color.white,
+        new Color(1, 0.5f, 0), new Color(0.5f, 0, 1), new Color(0.5f, 1, 0.5f), new Color(1, 0.5f, 0.5f), Color.grey, new Color(0.2f, 0.2f, 0.2f) };
+
+    public const int groundLayer = 8, playerLayer = 9;
+
+    static GameObject Template(string name)
+    {
+        GameObject go = Build.Obj(name);
+        EngineHost.MarkTemplate(go);
+        return go;
+    }
+
+    static GameObject[] Models(Transform parent, string name, int count)
+    {
+        var models = new GameObject[count];
+        for (int i = 0; i < count; i++) { models[i] = Build.Obj(name + i, parent); models[i].AddComponent<MeshRenderer>(); models[i].SetActive(false); }
+        return models;
+    }
+
+    public static Missile Shell(string name, missileType type)
+    {
+        GameObject go = Template(name);
+        go.layer = 10;
+        return Build.Add<Missile>(go, m =>
+        {
+            m.type = type;
+            m.rb = go.AddComponent<Rigidbody>();
+            m.coll = Build.Add<SphereCollider>(go, c => c.radius = 0.3f);
+            m.renderers = new Renderer[] { go.AddComponent<MeshRenderer>() };
+            m.impactParticlesPrefab = Build.Obj("Impact", go.transform);
+            m.impactParticlesPrefab.AddComponent<ParticleSystem>();
+        });
+    }
+
+    static T Weapon<T>(string name, WeaponType type, Missile shell) where T : A_Weapon
+    {
+        GameObject go = Template(name);
+        return Build.Add<T>(go, w =>
+        {
+            w.isWeaponType = type;
+            w.missilePrefab = shell.gameObject;
+            w.exitPoint = Build.Obj("ExitPoint", go.transform, new Vector3(0, 0.5f, 1.5f)).transform;
+            w.exitPoint.localRotation = Quaternion.Euler(-90, 0, 0);
+            w.missileForceModifier = 30;
+            w.knockback = 1;
+        });
+    }
+
+    public static GameObject[] WeaponSet()
+    {
+        Missile shell = Shell("Shell", missileType.PLAYER);
+        return new[] {
+            Weapon<Cannon>("Cannon", WeaponType.CANNON, shell).gameObject,
+            Weapon<Gatling>("Gatling", WeaponType.GATLING, shell).gameObject,
+            Weapon<Howitzer>("Howitzer", WeaponType.HOWITZER, shell).gameObject,
+            Weapon<Laser>("Laser", WeaponType.LASER, shell).gameObject };
+    }
+
+    /// <summary>The player prefab: a root whose first child holds the Vehicle.</summary>
+    public static GameObject Tank()
+    {
+        GameObject root = Template("Player");
+        GameObject tank = Build.Obj("Tank", root.transform);
+        tank.layer = playerLayer;
+        var rb = tank.AddComponent<Rigidbody>();
+        rb.mass = 10; rb.drag = 2;
+        Build.Add<BoxCollider>(tank, c => c.size = new Vector3(2, 1, 3));
+        tank.AddComponent<AudioSource>();
+        Driver driver = null;
+        VehicleConfiguration config = null;
+        Vehicle vehicle = tank.AddComponent<Vehicle>();
+        GameObject model = Build.Obj("Model", tank.transform);
+        config = Build.Add<VehicleConfiguration>(model, c =>
+        {
+            c.vehicle = vehicle;
+            c.baseTankModel = Build.Obj("BaseTank", model.transform);
+            c.baseTankModel.AddComponent<MeshRenderer>();
+            c.tankArmorModels = Models(model.transform, "Armor", 3);
+            c.tankEngineModels = Models(model.transform, "Engine", 3);
+            c.cannonModels = Models(model.transform, "CannonModel", 4);
+            c.gatlingModels = Models(model.transform, "GatlingModel", 4);
+            c.howitzerModels = Models(model.transform, "HowitzerModel", 4);
+            c.laserModels = Models(model.transform, "LaserModel", 4);
+            c.tankMaterials = new Material[playerColors.Length];
+            for (int i = 0; i < playerColors.Length; i++) c.tankMaterials[i] = new Material { color = playerColors[i], name = "Skin" + i };
+        });
+        driver = Build.Child<Driver>(tank.transform, "Driver", default, d =>
+        {
+            d.vehicle = vehicle;
+            d.countsAsGroundedOn = 1 << groundLayer;
+            d.pushAwayFrom = 0;
+            d.maxPositiveSpeed = 10; d.basicMaxSpeed = 10; d.driveForceMulti = 1; d.dragForceMulti = 1;
+        });
+        Build.Set(vehicle, v =>
+        {
+            v.rb = rb;
+            v.driver = driver;
+            v.vehicleConfig = config;
+            v.anim = Build.Obj("Animator", tank.transform).AddComponent<Animator>();
+            v.weaponPrefabs = WeaponSet();
+            v.fullHP = 100;
+            v.valuePerCoin = new[] { 1, 1, 1 };
+            v.coinPickupParticles = new[] { Build.Obj("CoinParticles", tank.transform).AddComponent<ParticleSystem>() };
+            v.meleeGetHitParticles = new ParticleSystem[0];
+            v.weaponPickupParticles = new ParticleSystem[0];
+            v.lifebarFull = Color.green; v.lifebarLow = Color.red;
+            v.rendererForBounds = tank.AddComponent<MeshRenderer>();
+        });
+        return root;
+    }
+
+    public static GameObject DropShip()
+    {
+        GameObject ship = Template("DropShip");
+        GameObject body = Build.Obj("Body", ship.transform);
+        body.AddComponent<Animator>();
+        body.AddComponent<AudioSource>();
+        return ship;
+    }
+}
