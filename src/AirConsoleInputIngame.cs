@@ -271,6 +271,7 @@ public class AirConsoleInputIngame : MonoBehaviour
 		if (gameLogic.playerVehiclesByDeviceId.ContainsKey(deviceId))// wiederverbinden, zurück von MainMenu oder vorher disconnected
 		{
 			gameLogic.UpdatePlayerLeftText(GlobalGameLogic.nicknamesByDeviceId[deviceId]);
+			recentlyLeftDevices.Remove(deviceId);
 			// The game unpauses only once nobody else is still awaited. Otherwise it stays paused
 			// on the waiting screen.
 			if (gameLogic.waitingForThesePlayersToRejoin.Count == 0)
