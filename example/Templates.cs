@@ -70,9 +70,12 @@ public static class Templates
         GameObject root = Template("Player");
         GameObject tank = Build.Obj("Tank", root.transform);
         tank.layer = playerLayer;
+        tank.tag = "Player";
         var rb = tank.AddComponent<Rigidbody>();
         rb.mass = 10; rb.drag = 2;
-        Build.Add<BoxCollider>(tank, c => c.size = new Vector3(2, 1, 3));
+        GameObject body = Build.Obj("Body", tank.transform, default, "Player");
+        body.layer = playerLayer;
+        Build.Add<BoxCollider>(body, c => c.size = new Vector3(2, 1, 3));
         tank.AddComponent<AudioSource>();
         Driver driver = null;
         VehicleConfiguration config = null;
@@ -109,7 +112,7 @@ public static class Templates
             v.fullHP = 100;
             v.valuePerCoin = new[] { 1, 1, 1 };
             v.coinPickupParticles = new[] { Build.Obj("CoinParticles", tank.transform).AddComponent<ParticleSystem>() };
-            v.meleeGetHitParticles = new ParticleSystem[0];
+            v.meleeGetHitParticles = new[] { Build.Obj("MeleeHitParticles", tank.transform).AddComponent<ParticleSystem>() };
             v.weaponPickupParticles = new ParticleSystem[0];
             v.lifebarFull = Color.green; v.lifebarLow = Color.red;
             v.rendererForBounds = tank.AddComponent<MeshRenderer>();
