@@ -19,7 +19,7 @@ namespace Game.Tests
             LevelScene.StartTile(Vector3.zero);
             LevelBuilder lb = Object.FindObjectOfType<LevelBuilder>();
             lb.interactivesDependentOnPlayerNumber.Add(Group(new Vector3(0, 0, 35), groupType));
-            lb.interactivesDependentOnPlayerNumber.Add(Tower(new Vector3(30, 0, 10), towerKind));
+            lb.interactivesDependentOnPlayerNumber.Add(Tower(new Vector3(15, 0, 0), towerKind));
         }
 
         static GameObject Template(string name)
@@ -81,6 +81,7 @@ namespace Game.Tests
         static Int_Tower Tower(Vector3 position, towerType type)
         {
             GameObject root = Build.Obj("TowerElement", null, position);
+            root.transform.rotation = Quaternion.Euler(0, -90, 0);
             GameObject go = Build.Obj("Tower", root.transform, default, "tower");
             GameObject model = Build.Obj("Model", go.transform);
             GameObject cannon = Build.Obj("Cannon", model.transform, new Vector3(0, 1, 0));
@@ -185,6 +186,35 @@ namespace Game.Tests
             // each coin shows above its corpse, unless the tank has already driven into it
             Assert.Equal(2, coins.Count(c => c.gameObject.activeSelf) + tank.coinsCollectedInLevel);
             Assert.Empty(gl.aggroEnemies);
+            Assert.True(EngineHost.RunUntil(() => CombatVolume() < -70, 3));
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+    
+        [Fact]
+        public void TowerAimsFiresAndDropsItsCoin()
+        {
+            ToLevel("Ann");
+            Tower tower = Find<Tower>();
+            Coin coin = tower.coins[0];
+            Assert.Equal(60, tower.hp);
+            Drive(0, 1);
+            Assert.True(EngineHost.RunUntil(() => gl.aggroTowers.Contains(tower), 2));
+            Assert.True(EngineHost.RunUntil(() => CombatVolume() > -10, 3));
+            Assert.True(EngineHost.RunUntil(() => tank.hp < 100, 4));
+            Assert.Equal(90, tank.hp);
+            Wait(1);
+            Vector3 toTank = tank.enemyAimTarget.position - tower.cannon.transform.position;
+            Assert.True(Vector3.Angle(tower.cannon.transform.forward, toTank) < 2);
+
+            Transform bar = tower.lifebarScalers[0];
+            bool partial = false;
+            ShootUntil(() => tower.transform.position, () => tower.hp == 0, () => partial |= bar.localScale.z is > 0 and < 1);
+            Assert.True(partial);
+            Assert.Equal(0, bar.localScale.z);
+            Assert.Empty(gl.aggroTowers);
+            Assert.True(coin.gameObject.activeSelf);
+            Assert.Equal(tower.transform.parent, coin.transform.parent);
+            Assert.True(EngineHost.RunUntil(() => !tower.gameObject.activeSelf, 3.1f));
             Assert.True(EngineHost.RunUntil(() => CombatVolume() < -70, 3));
             Assert.Equal(0, Debug.exceptionCount);
         }
