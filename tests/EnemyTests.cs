@@ -115,8 +115,10 @@ namespace Game.Tests
         GameLogic gl;
         Vehicle tank;
 
-        GameLogic ToLevel(params string[] names)
+        GameLogic ToLevel(string[] names, enemyType enemies = enemyType.MELEE, towerType tower = towerType.MISSILE)
         {
+            groupType = enemies;
+            towerKind = tower;
             Random.InitState(5);
             UnityEngine.SceneManagement.SceneManager.RegisterScene(scene, 10, EnemyLevel);
             ToOverview(names);
@@ -164,7 +166,7 @@ namespace Game.Tests
         [Fact]
         public void EnemiesChaseAttackDieAndBreakIntoCoins()
         {
-            ToLevel("Ann");
+            ToLevel(new[] { "Ann" });
             var enemies = Object.FindObjectsOfType<Enemy>();
             Assert.Equal(2, enemies.Length);
             Assert.All(enemies, e => Assert.Equal(enemyState.IDLE, e.state));
@@ -193,7 +195,7 @@ namespace Game.Tests
         [Fact]
         public void TowerAimsFiresAndDropsItsCoin()
         {
-            ToLevel("Ann");
+            ToLevel(new[] { "Ann" });
             Tower tower = Find<Tower>();
             Coin coin = tower.coins[0];
             Assert.Equal(60, tower.hp);
@@ -216,6 +218,116 @@ namespace Game.Tests
             Assert.Equal(tower.transform.parent, coin.transform.parent);
             Assert.True(EngineHost.RunUntil(() => !tower.gameObject.activeSelf, 3.1f));
             Assert.True(EngineHost.RunUntil(() => CombatVolume() < -70, 3));
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+    
+        [Fact]
+        public void GroupScalesWithPlayersAndCorpsesTake13More()
+        {
+            ToLevel(new[] { "Ann" });
+            Int_EnemyGroup group = Find<Int_EnemyGroup>();
+            var active = group.allEnemies.Where(e => e.gameObject.activeSelf).ToList();
+            Assert.Equal(2, active.Count);
+            active[0].GetHit(12, null);
+            Assert.Equal(1, Shown(active[0]));
+
+            Enemy e = active[0], other = active[1];
+            e.GetHit(3, null);
+            Assert.Equal(enemyState.DEAD, e.state);
+            e.GetHitWhenDead(12);
+            EngineHost.Frame();
+            Assert.True(e != null);
+            Assert.False(e.coin.gameObject.activeSelf);
+            e.GetHitWhenDead(1);
+            EngineHost.Frame();
+            Assert.True(e == null);
+            Assert.True(group.coins.Count(c => c.gameObject.activeSelf) == 1);
+            other.coin.alreadyPickedUpByAllPlayers = true;
+            other.GetHit(15, null);
+            other.GetHitWhenDead(13);
+            EngineHost.Frame();
+            Assert.True(other == null);
+            Assert.True(group.coins.Count(c => c.gameObject.activeSelf) == 1);
+
+            group.AdjustForPlayerNumber(3);
+            EngineHost.Frame();
+            Enemy fresh = group.allEnemies.Single(x => x != null);
+            Assert.True(fresh.gameObject.activeSelf);
+            fresh.GetHit(12, null);
+            Assert.Equal(3, Shown(fresh));
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void RangedEnemiesFireThenSearchAndGoBack()
+        {
+            ToLevel(new[] { "Ann" }, enemyType.RANGED);
+            var enemies = Object.FindObjectsOfType<Enemy>();
+            var posts = enemies.Select(e => e.transform.position).ToArray();
+            Drive(-90, 1.5f);
+            Assert.True(EngineHost.RunUntil(() => tank.hp < 100, 4));
+            Assert.Equal(90, tank.hp);
+            Drive(90, 6);
+            Assert.True(EngineHost.RunUntil(() => enemies.All(e => e.state == enemyState.SEARCHING), 6));
+            Assert.Empty(gl.aggroEnemies);
+            Assert.True(EngineHost.RunUntil(() => enemies.All(e => e.state == enemyState.IDLE), 6));
+            // back to the post, within the agent's stopping distance
+            System.Func<float> farthest = () => enemies.Select((e, i) => (e.transform.position - posts[i]).magnitude).Max();
+            Assert.True(farthest() > 5);
+            Assert.True(EngineHost.RunUntil(() => farthest() < 3.1f, 15));
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void TowerHpByLevelAndPlayersAndNoShotWithoutAClearLine()
+        {
+            ToLevel(new[] { "Ann" });
+            Tower tower = Find<Tower>();
+            GameObject wall = Build.Obj("Wall", null, new Vector3(8, 1, 0));
+            Build.Add<BoxCollider>(wall, c => c.size = new Vector3(1, 3, 8));
+            Drive(0, 1);
+            Wait(6);
+            Assert.Contains(tower, gl.aggroTowers);
+            Assert.Equal(100, tank.hp);
+            Object.Destroy(wall);
+            Assert.True(EngineHost.RunUntil(() => tank.hp < 100, 4));
+            Say(1, "{\"action\":\"self-destruct\"}");
+            Assert.True(EngineHost.RunUntil(() => gl.aggroTowers.Count == 0, 3));
+
+            tower.intScript.towerLevel = 1;
+            tower.intScript.AdjustForPlayerNumber(3);
+            Assert.Equal(165, tower.hp);
+            Assert.InRange(tower.fireCooldown, 1.8f, 2.16f);
+            tower.intScript.towerLevel = 2;
+            tower.intScript.AdjustForPlayerNumber(1);
+            Assert.Equal(110, tower.hp);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void LaserTowerBurnsForTwoSeconds()
+        {
+            ToLevel(new[] { "Ann" }, tower: towerType.LASER);
+            Tower tower = Find<Tower>();
+            Drive(0, 1);
+            Assert.True(EngineHost.RunUntil(() => tower.laserLine.enabled, 4));
+            float start = Time.time;
+            Assert.True(EngineHost.RunUntil(() => !tower.laserLine.enabled, 3));
+            Assert.InRange(Time.time - start, 1.9f, 2.1f);
+            Assert.InRange(tank.hp, 1, 99);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void ArenaEnemiesSearchNowAndThen()
+        {
+            var go = new GameObject("ArenaEnemy");
+            Animator anim = go.AddComponent<Animator>();
+            go.AddComponent<EnemyArenaBehaviour>();
+            Assert.Equal("Idle", anim.currentState);
+            Assert.True(EngineHost.RunUntil(() => anim.GetBool("SearchPlayer"), 61));
+            Wait(1.05f);
+            Assert.False(anim.GetBool("SearchPlayer"));
             Assert.Equal(0, Debug.exceptionCount);
         }
     }
