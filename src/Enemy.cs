@@ -314,6 +314,7 @@ public class Enemy : A_Weapon
 								if (raycastHit.collider.tag == "Player")
 								{
 									SwitchState(enemyState.ATTACKING);
+									StartCoroutine(PlayAttackSoundAfterDelay());
 								}
 								else
 								{

@@ -177,6 +177,7 @@ namespace Game.Tests
             Assert.Equal(enemies.OrderBy(e => e.name), gl.aggroEnemies.OrderBy(e => e.name));
             Assert.True(EngineHost.RunUntil(() => CombatVolume() > -22, 3));
             Assert.True(EngineHost.RunUntil(() => tank.hp < 100, 8));
+            Assert.Contains(enemies, e => e.audioSource.played.Contains(gl.sfx.smallEnemyMeleeAttack));
 
             System.Func<Enemy, bool> dead = e => e.state == enemyState.DEAD;
             bool partial = false;
