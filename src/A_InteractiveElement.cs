@@ -149,7 +149,7 @@ public class A_InteractiveElement : MonoBehaviour
 			A_Activator[] allActivators = GetComponentsInChildren<A_Activator>();
 			foreach (A_Activator a in allActivators)
 			{
-				if (a.fillImage.sprite.name.Contains("quad"))
+				if (a.fillImage.name.Contains("quad"))
 				{
 					a.fillImage.sprite = yellowFillSpriteQuad;
 				}
@@ -182,7 +182,7 @@ public class A_InteractiveElement : MonoBehaviour
 			A_Activator[] allActivators = GetComponentsInChildren<A_Activator>();
 			foreach (A_Activator a in allActivators)
 			{
-				if (a.fillImage.sprite.name.Contains("quad"))
+				if (a.fillImage.name.Contains("quad"))
 				{
 					a.fillImage.sprite = blueFillSpriteQuad;
 				}

@@ -63,7 +63,7 @@ namespace Game.Tests
             sw = Build.Child<Switch>(door.transform, "Switch", default, s =>
             {
                 s.intScript = door; s.fullHP = 10;
-                s.fillImage = Img(s.transform, "Fill", "blue_quad");
+                s.fillImage = Img(s.transform, "Fill_quad", "blue_quad");
                 s.offMats = Mats("off", 1); s.onMatsBlue = s.onMats = Mats("blue", 1); s.onMatsYellow = Mats("yellow", 1);
             });
             Build.Add<IntBuilder>(door.gameObject, b => { b.intScript = door; b.activatorPrefabs = new GameObject[0]; });
