@@ -8,7 +8,7 @@ public static class LevelScene
     public static void Build()
     {
         Ground(Vector3.zero, 200);
-        Level.Common(out GameLogic gl);
+        Level.Common(out _);
         StartTile(Vector3.zero);
         Coin(new Vector3(-10, 0.5f, 12));
         ExitPad(new Vector3(-8, 0, 35));
@@ -48,7 +48,6 @@ public static class LevelScene
         return global::Build.Add<LevelSelectionTrigger>(pad, t =>
         {
             t.tilesRenderers = new Renderer[] { global::Build.Obj("Tile", pad.transform).AddComponent<MeshRenderer>() };
-            t.tilesPerPlayerNumber = new GameObject[0];
         });
     }
 }

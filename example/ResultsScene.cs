@@ -9,7 +9,6 @@ public static class ResultsScene
     {
         GameObject canvas = global::Build.Obj("EndCanvas");
         global::Build.Add<Canvas>(canvas);
-        global::Build.Add<AudioListener>(global::Build.Obj("Main Camera", null, new Vector3(0, 10, -10), "MainCamera"));
         int max = GlobalGameLogic.maxPlayers;
         var panels = new CoinInfoUI[max];
         var backgrounds = new Sprite[max];

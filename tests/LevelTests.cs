@@ -53,6 +53,10 @@ namespace Game.Tests
             Say(1, move);
             Say(1, "{\"action\":\"accelerate\"}");
             Assert.True(EngineHost.RunUntil(() => gl.activeCanvas.coinCount.text == "1/1", 3));
+            A_Weapon gun = gl.playerVehiclesByDeviceId[3].weapon;
+            Say(3, "{\"action\":\"fire\"}");
+            Assert.True(gun.newMissileInstance != null && gun.newMissileInstance.gameObject.activeInHierarchy);
+            Say(3, "{\"action\":\"fire-up\"}");
             Say(1, "{\"action\":\"pause\"}");
             Assert.Equal(0, Time.timeScale);
             Assert.Equal("Pause", (string)State["scene"]["id"]);
