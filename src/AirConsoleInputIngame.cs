@@ -260,7 +260,7 @@ public class AirConsoleInputIngame : MonoBehaviour
 	public static void DesignateAsSpareDevice(int deviceId)
 	{
 		Debug.Log("spare device: " + deviceId);
-		GlobalGameLogic.spareDevices.Add(deviceId);
+		if (!GlobalGameLogic.spareDevices.Contains(deviceId)) GlobalGameLogic.spareDevices.Add(deviceId);
 		AirConsole.instance.SetCustomDeviceState(GameStateManager.SetSpecialViewForPlayer(AirConsole.instance.GetCustomDeviceState(), "sparePlayers", deviceId, "true"));
 	}
 
