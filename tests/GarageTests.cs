@@ -133,5 +133,105 @@ namespace Game.Tests
             Assert.Equal(1, Find<GameLogic>().playerVehiclesByDeviceId[3].weapon.weaponLevel);
             Assert.Equal(0, Debug.exceptionCount);
         }
+
+        [Fact]
+        public void EveryPartWrapsBothWays()
+        {
+            platform.StorePersistentData("vehicleData", new JObject { { "selectedColor", 0 } }, platform.GetUID(1));
+            ToGarage("Ann");
+            Say(1, "{\"action\":\"weapon-left\"}");
+            Say(1, "{\"action\":\"armor-left\"}");
+            Say(1, "{\"action\":\"engine-left\"}");
+            Say(1, "{\"action\":\"skin-left\"}");
+            JToken d = Data(1);
+            Assert.Equal(new[] { 3, 2, 2, 12 }, new[] { (int)d["preferredWeapon"], (int)d["selectedArmor"], (int)d["selectedEngine"], (int)d["selectedColor"] });
+            Assert.True(Tank(1).laserModels[0].activeSelf && Tank(1).tankArmorModels[2].activeSelf && Tank(1).tankEngineModels[2].activeSelf);
+            Assert.Equal(1f, Box(1).hpImage.fillAmount);
+            Assert.Equal(0.94f, Box(1).speedImage.fillAmount, 3);
+            Assert.Same(Tank(1).tankMaterials[12], Tank(1).baseTankModel.GetComponent<Renderer>().sharedMaterial);
+
+            Say(1, "{\"action\":\"armor-right\"}");
+            Say(1, "{\"action\":\"engine-right\"}");
+            Say(1, "{\"action\":\"skin-right\"}");
+            d = Data(1);
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { (int)d["selectedArmor"], (int)d["selectedEngine"], (int)d["selectedColor"] });
+            Assert.True(Tank(1).tankArmorModels[0].activeSelf && !Tank(1).tankArmorModels[2].activeSelf);
+            Assert.Equal(100f / 160, Box(1).hpImage.fillAmount, 3);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void RevertAfterABuyGivesBackTheCoins()
+        {
+            platform.StorePersistentData("coins", 30, platform.GetUID(1));
+            ToGarage("Ann");
+            JToken entry = Data(1).DeepClone();
+            Say(1, "{\"action\":\"weapon-right\"}");
+            Say(1, Preview(Data(1), "gatlingLevel", 0, 8));
+            Say(1, "{\"upgrade\":true}");
+            Assert.Equal(22, Coins(1));
+            Assert.Equal(0, (int)Data(1)["weaponLevels"]["gatlingLevel"]);
+
+            Say(1, "{\"revert\":true}");
+            Assert.Equal(30, Coins(1));
+            Assert.True(JToken.DeepEquals(entry, Data(1)));
+            Assert.True(Tank(1).cannonModels[0].activeSelf && !Tank(1).gatlingModels[0].activeSelf);
+            Assert.Equal(12f / 35, Box(1).firepowerImage.fillAmount, 3);
+
+            Say(1, "{\"action\":\"done\"}");
+            Wait(5);
+            Assert.Equal("LevelOverview", Scene);
+            JToken stored = Stored(1)[platform.GetUID(1)];
+            Assert.Equal(30, (int)stored["coins"]);
+            Assert.True(JToken.DeepEquals(entry, stored["vehicleData"]));
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void ReadyToggledOffHoldsTheOthers()
+        {
+            ToGarage("Ann", "Bo");
+            Say(1, "{\"action\":\"done\"}");
+            Wait(0.5f);
+            Assert.Equal(0.5f, Box(1).hpImage.canvasRenderer.GetAlpha(), 2);
+            Assert.Contains(Find<SFXController>().VADone, Tank(1).GetComponent<AudioSource>().played);
+            Say(1, "{\"action\":\"done\"}");
+            Say(2, "{\"action\":\"done\"}");
+            Wait(3);
+            Assert.Equal("VehicleAssembly", Scene);
+            Assert.Equal(1f, Box(1).hpImage.canvasRenderer.GetAlpha(), 2);
+            Assert.Equal(new[] { 2 }, Va.doneDevices);
+
+            Say(1, "{\"action\":\"done\"}");
+            Wait(5);
+            Assert.Equal("LevelOverview", Scene);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void SparesFillLeftSlotsOnceThenANewPhoneTakesTheFreeOne()
+        {
+            ToGarage("Ann", "Bo", "Cy", "Di", "Ed", "Fay", "Gus", "Hal");
+            int[] slots = { Va.positionIndexByDeviceId[6], Va.positionIndexByDeviceId[5], Va.positionIndexByDeviceId[4] };
+            platform.HostDisconnect(6);
+            platform.HostDisconnect(5);
+            platform.HostDisconnect(4);
+            Wait(0.5f);
+            Assert.Equal(slots[0], Va.positionIndexByDeviceId[7]);
+            Assert.Equal(slots[1], Va.positionIndexByDeviceId[8]);
+            Assert.Empty(GlobalGameLogic.spareDevices);
+            Assert.Null(Va.vehicleConfigs[slots[2]]);
+            Assert.False(Va.assemblyUIBoxes[slots[2]].gameObject.activeSelf);
+            Assert.False(Va.spawnTransforms[slots[2]].parent.GetComponent<Rotate>().enabled);
+
+            platform.HostConnect(9, "Ivy");
+            Wait(1);
+            Assert.Equal(slots[2], Va.positionIndexByDeviceId[9]);
+            Assert.True(Va.assemblyUIBoxes[slots[2]].gameObject.activeSelf);
+            Assert.NotNull(platform.HostMessagesTo(9).Last()["vehicleData"]);
+            Say(9, "{\"action\":\"armor-right\"}");
+            Assert.True(Tank(9).tankArmorModels[1].activeSelf);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
     }
 }
