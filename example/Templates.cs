@@ -57,22 +57,32 @@ public static class Templates
     public static GameObject[] WeaponSet()
     {
         Missile shell = Shell("Shell", missileType.PLAYER);
-        return new[] {
-            Weapon<Cannon>("Cannon", WeaponType.CANNON, shell).gameObject,
-            Weapon<Gatling>("Gatling", WeaponType.GATLING, shell).gameObject,
-            Weapon<Howitzer>("Howitzer", WeaponType.HOWITZER, shell).gameObject,
-            Weapon<Laser>("Laser", WeaponType.LASER, shell).gameObject };
+        Gatling gatling = Weapon<Gatling>("Gatling", WeaponType.GATLING, shell);
+        gatling.gameObject.AddComponent<AudioSource>();
+        // the howitzer and the laser shoot along their exit point's up axis, the others against it
+        Howitzer howitzer = Weapon<Howitzer>("Howitzer", WeaponType.HOWITZER, shell);
+        howitzer.exitPoint.localRotation = Quaternion.Euler(90, 0, 0);
+        howitzer.minForceMod = 10; howitzer.forceDelta = 1; howitzer.forceDeltaDecay = 0.97f;
+        howitzer.maxAngle = 1; howitzer.angleDelta = 0.05f; howitzer.angleDeltaDecay = 0.97f;
+        Laser laser = Weapon<Laser>("Laser", WeaponType.LASER, shell);
+        laser.exitPoint.localRotation = Quaternion.Euler(90, 0, 0);
+        laser.layerMaskForRaycast = Physics.DefaultRaycastLayers;
+        laser.gameObject.AddComponent<AudioSource>();
+        return new[] { Weapon<Cannon>("Cannon", WeaponType.CANNON, shell).gameObject, gatling.gameObject, howitzer.gameObject, laser.gameObject };
     }
 
     /// <summary>The player prefab: a root whose first child holds the Vehicle.</summary>
     public static GameObject Tank()
     {
         GameObject root = Template("Player");
-        GameObject tank = Build.Obj("Tank", root.transform);
+        GameObject tank = Build.Obj("Tank", root.transform, default, "Player");
         tank.layer = playerLayer;
         var rb = tank.AddComponent<Rigidbody>();
         rb.mass = 10; rb.drag = 2;
-        Build.Add<BoxCollider>(tank, c => c.size = new Vector3(2, 1, 3));
+        // shots find the Vehicle on the parent of the collider they hit
+        GameObject body = Build.Obj("Body", tank.transform, default, "Player");
+        body.layer = playerLayer;
+        Build.Add<BoxCollider>(body, c => c.size = new Vector3(2, 1, 3));
         tank.AddComponent<AudioSource>();
         Driver driver = null;
         VehicleConfiguration config = null;
