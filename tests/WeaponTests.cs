@@ -17,13 +17,15 @@ namespace Game.Tests
         static float Lane(int device) => 12 * (device - 1);
 
         /// <summary>Phones with these stored weapons play a range built by `targets`.</summary>
-        void Play(Action<LevelElementStart> targets, params int[] weapons)
+        void Play(Action<LevelElementStart> targets, params int[] weapons) => Play("WeaponRange", targets, weapons);
+
+        void Play(string scene, Action<LevelElementStart> targets, params int[] weapons)
         {
             for (int i = 0; i < weapons.Length; i++)
                 platform.StorePersistentData("vehicleData", new JObject { ["preferredWeapon"] = weapons[i] }, "uid-" + (i + 1));
             Connect(weapons.Select(w => "P" + w).ToArray());
             Wait(1);
-            SceneManager.RegisterScene("WeaponRange", 8, () =>
+            SceneManager.RegisterScene(scene, 8, () =>
             {
                 LevelScene.Ground(Vector3.zero, 200);
                 Level.Common(out GameLogic logic);
@@ -32,9 +34,9 @@ namespace Game.Tests
                     start.playerSpawnPositions[i].localPosition = new Vector3(Lane(i + 1), 0.6f, 0);
                 targets?.Invoke(start);
             });
-            SceneManager.LoadNow("WeaponRange");
-            EngineHost.RunUntil(() => gl.allowInput, 10);
-            Assert.True(gl.allowInput);
+            SceneManager.LoadNow(scene);
+            EngineHost.RunUntil(() => gl.allowInput || gl.isPvPArena && gl.playerVehicles.Count == weapons.Length, 10);
+            Assert.Equal(weapons.Length, gl.playerVehicles.Count);
         }
 
         /// <summary>Targets stand on a level tile, as in the game's levels.</summary>
@@ -46,8 +48,6 @@ namespace Game.Tests
         {
             GameObject go = Build.Obj("Tower", Tile(), position + Vector3.up * 1.5f, "tower");
             Build.Add<BoxCollider>(go, c => c.size = new Vector3(2, 3, 2));
-            Build.Obj("Body", go.transform);
-            Build.Obj("Head", go.transform);
             var it = go.AddComponent<Int_Tower>();
             Tower t = Build.Add<Tower>(go, t =>
             {
@@ -211,6 +211,57 @@ namespace Game.Tests
             Say(1, "{\"action\":\"accelerate-up\"}");
             Assert.IsType<Laser>(Tank(1).weapon);
             Assert.Equal(laser, (int)State["vehicleData"]["1"]["preferredWeapon"]);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+    
+
+        /// <summary>The arena's part: PvPLogic with its panels, start points, friendly fire, one
+        /// pickup of each kind for its spawn loops, and a howitzer pickup the test puts down.</summary>
+        static GameObject Arena()
+        {
+            GameLogic logic = Find<GameLogic>();
+            Vehicle v = logic.playerPrefab.GetComponentInChildren<Vehicle>(true);
+            v.allowFriendlyFire = true;
+            v.weaponPickupParticles = Enumerable.Range(0, 4).Select(i => Build.Obj("WeaponParticles" + i, v.transform).AddComponent<ParticleSystem>()).ToArray();
+            logic.sfx.levelTriggerCountdown = new AudioClip[4];
+            Level.StartPositions(null, "StartPositions", new Vector3(0, 0.6f, -30));
+            Build.Add<Coin>(Pickup("HealthUp", new Vector3(50, 0.6f, 50)));
+            Build.Add<WeaponPickup>(Pickup("WeaponPickup", new Vector3(-50, 0.6f, 50)), p => p.weaponModels = p.fxGameObjects = new GameObject[0]);
+            GameObject howitzerPickup = Pickup("WeaponPickup", Vector3.zero);
+            Build.Add<WeaponPickup>(howitzerPickup, p => { p.weaponInt = howitzer; p.weaponModels = p.fxGameObjects = new GameObject[0]; });
+            howitzerPickup.SetActive(false);
+            var boxes = Enumerable.Range(0, 6).Select(i => Build.Child<PvPIngameUIBox>(logic.transform, "PlayerUIBox" + i, default,
+                b => b.backgroundsByColorIndex = new Sprite[Templates.playerColors.Length])).ToArray();
+            Build.Add<PvPLogic>(logic.gameObject, p => { p.gl = logic; p.playerUIBoxes = boxes; p.modeTextsLeft = p.modeTextsRight = new UnityEngine.UI.Text[0]; });
+            return howitzerPickup;
+        }
+
+        static GameObject Pickup(string tag, Vector3 position)
+        {
+            GameObject go = Build.Obj(tag, Tile(), position, tag);
+            Build.Add<BoxCollider>(go, c => { c.size = new Vector3(2, 2, 2); c.isTrigger = true; });
+            return go;
+        }
+
+        [Fact]
+        public void ArenaHowitzerHurtsTheTankInFrontAndItsShooterLess()
+        {
+            GameObject pickup = null;
+            Play("WeaponArena", _ => pickup = Arena(), cannon, cannon);
+            Say(1, "{\"action\":\"pvp-start\"}");
+            Wait(4);
+            Assert.True(gl.allowInput);
+            pickup.transform.position = Tank(1).transform.position;
+            pickup.SetActive(true);
+            Wait(0.2f);
+            Assert.IsType<Howitzer>(Tank(1).weapon);
+            Tank(2).transform.position = Tank(1).transform.position + Tank(1).transform.forward * 5;
+            Say(1, "{\"action\":\"fire\"}");
+            Say(1, "{\"action\":\"fire-up\"}");
+            Wait(1);
+            // arena weapons are level 1 (30); the direct hit counts 1.5 times, the blast on the shooter 0.75
+            Assert.Equal(62 - 30 * 1.5f, Tank(2).hp, 3);
+            Assert.Equal(62 - 30 * 0.6f * 0.75f, Tank(1).hp, 3);
             Assert.Equal(0, Debug.exceptionCount);
         }
     }
