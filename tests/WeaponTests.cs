@@ -44,6 +44,7 @@ namespace Game.Tests
 
         Vehicle Tank(int device) => gl.playerVehiclesByDeviceId[device];
 
+        /// <summary>A tower that only takes hits: its range (maxDist) stays 0, so it never aims.</summary>
         static Tower Tower(Vector3 position)
         {
             GameObject go = Build.Obj("Tower", Tile(), position + Vector3.up * 1.5f, "tower");
