@@ -15,6 +15,8 @@ public static class GameHost
         SceneManager.RegisterScene("TitleScreen", 0, TitleScenes.TitleScreen);
         SceneManager.RegisterScene("Intro", 1, TitleScenes.Intro);
         SceneManager.RegisterScene("LevelOverview", 2, OverviewScene.Build);
+        SceneManager.RegisterScene("Arena2", 6, ArenaScene.Build);
+        SceneManager.RegisterScene("ArenaEndScreen", 7, ArenaEndScene.Build);
         var go = new GameObject("AirConsole");
         platform = go.AddComponent<AirConsole>();
         Object.DontDestroyOnLoad(go);

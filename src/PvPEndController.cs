@@ -56,8 +56,8 @@ public class PvPEndController : MonoBehaviour
 		if (totalPlayers == 1)
 		{
 			Debug.Log("for some reason ending the game in sp mode");
-			rankingUIBoxes = endUIsPerPlayerCount[0].GetComponentsInChildren<PvPEndUIBox>();
 			endUIsPerPlayerCount[0].SetActive(true);
+			rankingUIBoxes = endUIsPerPlayerCount[0].GetComponentsInChildren<PvPEndUIBox>();
 			rankingUIBoxes[1].gameObject.SetActive(false);
 		}
 		else

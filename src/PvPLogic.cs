@@ -153,9 +153,7 @@ public class PvPLogic : MonoBehaviour {
         //remove crowns from all players, reset UI crown display
         for (int i = 0; i < gl.playerVehicles.Count; i++) {
             gl.playerVehicles[i].arenaCrown.SetActive(false);
-            // This indexes the UI boxes by list position, while the loop below uses playerIndex.
-            // It relies on the two lining up.
-            playerUIBoxes[i].crownImage.enabled = false;
+            playerUIBoxes[gl.playerVehicles[i].playerIndex].crownImage.enabled = false;
             if (gl.playerVehicles[i].pvpScore > highestScore) highestScore = gl.playerVehicles[i].pvpScore;
         }
         //check which player/s have the highest score, save it into the list, display crowns only for those
@@ -217,10 +215,10 @@ public class PvPLogic : MonoBehaviour {
             player.hp = player.fullHP;
             player.lifebar.fillAmount = 1f;
             player.lifebar.color = player.lifebarFull;
-            gl.playerVehicles[i].lastTankWinParticles.Stop();
+            player.lastTankWinParticles.Stop();
             player.Reactivate();
             playerUIBoxes[i].lifebar.fillAmount = 1f;
-            playerUIBoxes[i].lifebar.color = gl.playerVehicles[i].lifebarFull;
+            playerUIBoxes[i].lifebar.color = player.lifebarFull;
             gl.dropShipController.respawnParticles.transform.position = player.transform.position;
             gl.dropShipController.respawnParticles.Play();
             // isBeingRespawnedInPvP is reset only on this path. If the vehicle is gone, the flag
