@@ -120,7 +120,7 @@ namespace Game.Tests
             Assert.Equal("LevelOverview", Scene);
             Assert.Equal(0, Debug.exceptionCount);
         }
-    
+
         [Fact]
         public void APhoneJoinsMidGameAndALeavingPlayerTakesTheirPanel()
         {
@@ -156,6 +156,33 @@ namespace Game.Tests
             Say(2, "{\"action\":\"restart\"}");
             Wait(5);
             Assert.Equal("LevelOverview", Scene);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void SuicidesScoreNothingAndARoundWithNoSurvivorRespawnsEveryone()
+        {
+            ToArena("Ann", "Bo");
+            Start("select-deathmatch");
+            Say(2, "{\"action\":\"self-destruct\"}");
+            Assert.True(P(2).dead);
+            Assert.Equal(0, P(1).pvpScore + P(2).pvpScore);
+            Assert.False(Crown(1) || Crown(2));
+
+            Say(1, "{\"action\":\"restart\"}");
+            Wait(5);
+            Start("select-lts");
+            Say(1, "{\"action\":\"self-destruct\"}");
+            Assert.Equal(1, P(2).pvpScore);
+            Assert.True(Crown(2));
+            Wait(1);
+            Say(2, "{\"action\":\"self-destruct\"}");
+            Assert.Equal(1, P(2).pvpScore);
+            Wait(4.1f);
+            Assert.True(!P(1).dead && P(2).dead);
+            Wait(1);
+            Assert.False(P(2).dead);
+            Assert.Equal(2, gl.notDeadPlayers.Count);
             Assert.Equal(0, Debug.exceptionCount);
         }
     }
