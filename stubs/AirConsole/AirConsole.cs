@@ -52,6 +52,7 @@ namespace NDream.AirConsole
         private readonly Dictionary<int, List<JToken>> messagesTo = new Dictionary<int, List<JToken>>();
         private readonly Dictionary<string, JObject> persistentData = new Dictionary<string, JObject>();
         private readonly List<int> premium = new List<int>();
+        private bool persistentDataHeld;
         // Deferred callbacks: queued ones become due at the next Update and run at the one after,
         // so they always come on a later frame than the call that queued them.
         private List<Action> queued = new List<Action>();
@@ -142,7 +143,7 @@ namespace NDream.AirConsole
             queued.Add(() =>
             {
                 JObject answer = new JObject();
-                foreach (string uid in requested)
+                foreach (string uid in persistentDataHeld ? new List<string>() : requested)
                 {
                     JObject stored;
                     answer[uid] = persistentData.TryGetValue(uid, out stored) ? stored.DeepClone() : new JObject();
@@ -219,6 +220,9 @@ namespace NDream.AirConsole
                 premium.Add(deviceId);
             Raise(onPremium, h => h(deviceId));
         }
+
+        /// <summary>While held, answers to persistent-data requests hold no uid (the server was not reached).</summary>
+        public void HostHoldPersistentData(bool hold) { persistentDataHeld = hold; }
 
         public List<JToken> HostMessagesTo(int deviceId)
         {
