@@ -15,6 +15,7 @@ public static class GameHost
         SceneManager.RegisterScene("TitleScreen", 0, TitleScenes.TitleScreen);
         SceneManager.RegisterScene("Intro", 1, TitleScenes.Intro);
         SceneManager.RegisterScene("LevelOverview", 2, OverviewScene.Build);
+        SceneManager.RegisterScene("_TestLevel", 4, () => { });
         var go = new GameObject("AirConsole");
         platform = go.AddComponent<AirConsole>();
         Object.DontDestroyOnLoad(go);

@@ -9,14 +9,15 @@ public static class OverviewScene
     {
         Ground(new Vector3(0, -0.5f, 0), new Vector3(400, 1, 400));
         Level.Common(out GameLogic gl);
+        LevelSelectionTrigger[] pads = OverviewHub.Build(out string[] levelNames);
         GameObject lo = global::Build.Obj("LevelOverview");
         var starts = new StartPositionParent[20];
         for (int i = 0; i < starts.Length; i++) starts[i] = Level.StartPositions(lo.transform, "Start" + i, new Vector3(i * 10 - 100, 0.6f, 0));
         global::Build.Add<LevelOverview>(lo, o =>
         {
             o.gl = gl;
-            o.levelNames = new string[0];
-            o.levelTriggers = new LevelSelectionTrigger[0];
+            o.levelNames = levelNames;
+            o.levelTriggers = pads;
             o.startPositionsByLevel = starts;
         });
     }
