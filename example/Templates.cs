@@ -68,7 +68,7 @@ public static class Templates
     public static GameObject Tank()
     {
         GameObject root = Template("Player");
-        GameObject tank = Build.Obj("Tank", root.transform);
+        GameObject tank = Build.Obj("Tank", root.transform, default, "Player");
         tank.layer = playerLayer;
         var rb = tank.AddComponent<Rigidbody>();
         rb.mass = 10; rb.drag = 2;
@@ -98,6 +98,7 @@ public static class Templates
             d.countsAsGroundedOn = 1 << groundLayer;
             d.pushAwayFrom = 0;
             d.maxPositiveSpeed = 10; d.basicMaxSpeed = 10; d.driveForceMulti = 1; d.dragForceMulti = 1;
+            d.boostForceMulti = 2; d.boostForceMultiSlow = 1;
         });
         Build.Set(vehicle, v =>
         {
