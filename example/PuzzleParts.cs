@@ -3,7 +3,6 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.UI;
 
 public static class PuzzleParts
 {
@@ -26,7 +25,6 @@ public static class PuzzleParts
             x.isTimed = timed;
             x.secondsStayActive = 2;
             x.hpDeclinePerUpdate = 1;
-            x.centerFillImage = Build.Child<Image>(go.transform, "CenterFill", default, i => i.sprite = new Sprite { name = "fill_hex" });
             x.allActivators = new A_Activator[0];
             set?.Invoke(x);
         });
@@ -192,12 +190,5 @@ public static class PuzzleParts
         particles.AddComponent<ParticleSystem>();
         EngineHost.MarkTemplate(particles);
         return Build.Add<T>(go, d => d.deathParticlePrefab = particles);
-    }
-
-    public static HintSign HintSign(Vector3 position, hintID hint)
-    {
-        GameObject go = Build.Obj("HintSign", null, position);
-        Trigger(go.transform, "Trigger", "HintTrigger", new Vector3(8, 3, 8));
-        return Build.Add<HintSign>(go, h => h.signHintId = hint);
     }
 }

@@ -3,26 +3,22 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
     public class PuzzleTests : GameTest
     {
         GameLogic gl;
-        public PuzzleTests() { var w = new System.IO.StreamWriter("/tmp/pz/log.txt") { AutoFlush = true }; Console.SetError(w); }
 
-        /// <summary>A level floor with the start tile, the given parts on it, the players dropped in.</summary>
+        /// <summary>A level floor with the start tile and the given parts; the players dropped in.</summary>
         void Play(Action parts, params string[] names)
         {
             ToOverview(names);
             SceneManager.RegisterScene("Puzzles", 20, () =>
             {
-                OverviewScene.Ground(new Vector3(0, -0.5f, 0), new Vector3(200, 1, 200));
+                LevelScene.Ground(Vector3.zero, 200);
                 Level.Common(out gl);
-                GameObject tile = Build.Obj("StartTile", null, default, "StartTile");
-                var pts = Enumerable.Range(0, 6).Select(i => Build.Obj("Spawn" + i, tile.transform, new Vector3(i * 4 - 10, 0.6f, 0)).transform).ToArray();
-                Build.Add<LevelElementStart>(tile, s => s.playerSpawnPositions = pts);
+                LevelScene.StartTile(Vector3.zero);
                 parts();
             });
             SceneController.instance.LoadSceneWithDelay("Puzzles");
@@ -31,10 +27,16 @@ namespace Game.Tests
 
         Vehicle Tank(int device) => gl.playerVehiclesByDeviceId[device];
 
-        void Drive(int device, float degree, float seconds)
+        /// <summary>Joystick to the degree (-90 ahead, 90 back, 180 left, 0 right) until the tank has turned.</summary>
+        void Turn(int device, float degree)
         {
             Say(device, "{\"action\":\"move\",\"joystick_left\":{\"position\":{\"degree\":" + degree + "}}}");
             Wait(0.8f);
+        }
+
+        void Drive(int device, float degree, float seconds)
+        {
+            Turn(device, degree);
             Say(device, "{\"action\":\"accelerate\"}");
             Wait(seconds);
             Say(device, "{\"action\":\"accelerate-up\"}");
@@ -51,18 +53,17 @@ namespace Game.Tests
             Wait(1);
         }
 
-        void Log(string m) => Console.Error.WriteLine("@@ " + m);
-        void Turn(int device, float degree) { Say(device, "{\"action\":\"move\",\"joystick_left\":{\"position\":{\"degree\":" + degree + "}}}"); }
+        static bool Open(A_InteractiveElement e) => e.GetComponent<Animator>().GetBool("Open");
 
         [Fact]
-        public void Explore()
+        public void TanksShootSwitchesStandOnTriggersAndMeetTheHazards()
         {
             Int_SimpleDoor door = null, timed = null;
             Int_Bridge bridge = null;
-            Int_LaserBarrier laser = null;
             Int_RespawnSwitch respawn = null;
             SpikeTrap spikes = null;
             Destructible crystal = null;
+            Booster booster = null;
             Play(() =>
             {
                 door = PuzzleParts.SimpleDoor(new Vector3(-40, 0, 0));
@@ -72,53 +73,84 @@ namespace Game.Tests
                 crystal = PuzzleParts.Crystal<Destructible>(new Vector3(-10, 1.5f, -8), 2);
                 bridge = PuzzleParts.Bridge(new Vector3(-8, 0, 30));
                 PuzzleParts.MultiTrigger(bridge, new Vector3(0, 0, -18), new Vector3(12, 2, 6));
-                laser = PuzzleParts.LaserBarrier(new Vector3(-8, 0, 12.5f), 20, 0.2f);
+                Int_LaserBarrier laser = PuzzleParts.LaserBarrier(new Vector3(-8, 0, 12.5f), 20, 0.2f);
                 PuzzleParts.Switch(laser, new Vector3(3, 1, 10));
                 respawn = PuzzleParts.RespawnSwitch(new Vector3(-16, 0, 13), gl);
-                spikes = PuzzleParts.SpikeTrap(respawn.transform.position + new Vector3(-8, 0, -6), trapTimeMode.RHYTHM, 0.5f);
-                PuzzleParts.Booster(new Vector3(4, 0, 13), 90);
+                spikes = PuzzleParts.SpikeTrap(respawn.playerSpawnTransforms[0].position, trapTimeMode.RHYTHM, 0.5f);
+                booster = PuzzleParts.Booster(new Vector3(4, 0, 13), 90);
             }, "Ann", "Bo");
-            Vehicle a = Tank(1), b = Tank(2);
-            Animator doorAnim = door.GetComponent<Animator>(), timedAnim = timed.GetComponent<Animator>();
-            Turn(1, 180); Turn(2, 0);
-            Wait(1);
-            Log("A " + a.transform.position + a.transform.forward + " B " + b.transform.position + b.transform.forward);
-            Fire(1, 2); Fire(2, 2);
-            Log("door " + doorAnim.GetBool("Open") + " timed " + timedAnim.GetBool("Open"));
-            Wait(3);
-            Log("door " + doorAnim.GetBool("Open") + " timed " + timedAnim.GetBool("Open"));
-            Turn(1, 90);
-            Wait(1);
+            Vehicle ann = Tank(1), bo = Tank(2);
+
+            // Ann shoots the switch on her left until its door opens; Bo the timed one on his right.
+            Turn(1, 180);
+            Turn(2, 0);
             Fire(1, 1);
-            Log("crystal " + crystal.coins.Count(c => c.gameObject.activeSelf));
-            Turn(1, -90); Turn(2, -90);
-            Wait(1);
-            Say(1, "{\"action\":\"accelerate\"}"); Say(2, "{\"action\":\"accelerate\"}");
-            Wait(1.5f);
-            Say(1, "{\"action\":\"accelerate-up\"}"); Say(2, "{\"action\":\"accelerate-up\"}");
-            Wait(1);
-            Log("A " + a.transform.position + " B " + b.transform.position + " bridge " + bridge.GetComponent<Animator>().GetBool("Open") + " hp " + a.hp + " " + b.hp);
-            Drive(1, 90, 1.5f);
-            Wait(1);
-            Log("A " + a.transform.position + " B " + b.transform.position + " bridge " + bridge.GetComponent<Animator>().GetBool("Open") + " hp " + a.hp + " " + b.hp);
+            Assert.False(Open(door));
+            Fire(1, 1);
             Fire(2, 2);
-            Log("B " + b.transform.position + " hp " + b.hp);
+            Assert.True(Open(door));
+            Assert.True(Open(timed));
+            Wait(3);
+            Assert.True(Open(door));
+            Assert.False(Open(timed));
+
+            // A crystal behind Ann breaks and shows its coins.
+            Turn(1, 90);
+            Fire(1, 1);
+            Assert.All(crystal.coins, c => Assert.True(c.gameObject.activeSelf));
+
+            // Both drive onto the multi trigger: the bridge appears and stays when Ann backs off.
+            // The laser across the trigger hurts the nearest tank in its beam.
+            Turn(1, -90);
+            Turn(2, -90);
+            Say(1, "{\"action\":\"accelerate\"}");
+            Say(2, "{\"action\":\"accelerate\"}");
+            Wait(1.5f);
+            Say(1, "{\"action\":\"accelerate-up\"}");
+            Say(2, "{\"action\":\"accelerate-up\"}");
             Wait(1);
-            Log("B " + b.transform.position + " hp " + b.hp);
+            Assert.True(Open(bridge));
+            Assert.True(bridge.bridgeCollider.enabled);
+            Assert.True(ann.hp < ann.fullHP);
+            Assert.Equal(bo.fullHP, bo.hp);
+            Drive(1, 90, 1.5f);
+            Wait(0.5f);
+            Assert.True(Open(bridge));
+            float hp = bo.hp;
+            Assert.True(hp < bo.fullHP);
+            Fire(2, 2);
+            hp = bo.hp;
+            Wait(1);
+            Assert.Equal(hp, bo.hp);
+
+            // Ann dies; Bo shoots the respawn antenna: the ship brings Ann back and heals Bo.
             Say(1, "{\"action\":\"self-destruct\"}");
             Wait(2.5f);
-            Log("A dead " + a.dead + " active " + a.gameObject.activeSelf);
+            Assert.False(ann.gameObject.activeSelf);
             Turn(2, 180);
-            Wait(1);
             Fire(2, 4);
             Wait(3);
-            Log("A dead " + a.dead + " active " + a.gameObject.activeSelf + " pos " + a.transform.position + " hp " + a.hp + " B hp " + b.hp + " full " + b.fullHP);
-            Wait(3);
-            Log("A hp " + a.hp + " in " + spikes.playersInDamageTrigger.Count + " attack " + spikes.GetComponentInChildren<Animator>().GetBool("attack") + " input " + gl.allowInput + " B acc " + b.driver.accelerating + " grounded " + b.driver.isGrounded + " ts " + Time.timeScale);
-            Drive(2, 0, 1.5f);
-            Log("B " + b.transform.position + " v " + b.rb.velocity);
-            Wait(1);
-            Log("B " + b.transform.position + " v " + b.rb.velocity);
+            Assert.False(ann.dead);
+            Assert.True(ann.gameObject.activeSelf);
+            Assert.Equal(respawn.playerSpawnTransforms[0].position.x, ann.transform.position.x, 1);
+            Assert.Equal(bo.fullHP, bo.hp);
+
+            // Ann came down on a spike trap: hurt while the spikes are up, not while down.
+            Animator spikesAnim = spikes.GetComponentInChildren<Animator>();
+            Assert.True(EngineHost.RunUntil(() => spikesAnim.GetBool("attack"), 3));
+            Assert.True(EngineHost.RunUntil(() => !spikesAnim.GetBool("attack"), 2));
+            hp = ann.hp;
+            Assert.True(hp < ann.fullHP);
+            Wait(0.5f);
+            Assert.Equal(hp, ann.hp);
+
+            // Bo drives onto the booster and lets go: it keeps pushing him along.
+            Turn(2, 0);
+            Say(2, "{\"action\":\"accelerate\"}");
+            Assert.True(EngineHost.RunUntil(() => booster.particles.isPlaying, 3));
+            Say(2, "{\"action\":\"accelerate-up\"}");
+            Wait(0.3f);
+            Assert.True(bo.rb.velocity.x > 5);
             Assert.Equal(0, Debug.exceptionCount);
         }
     }
