@@ -153,5 +153,161 @@ namespace Game.Tests
             Assert.True(bo.rb.velocity.x > 5);
             Assert.Equal(0, Debug.exceptionCount);
         }
+
+        [Fact]
+        public void ComboDoorOpensOnlyWhenAllItsSwitchesAreDoneItsLockFollowingTheCount()
+        {
+            Int_ComboDoor door = null;
+            Switch first = null, second = null;
+            Play(() =>
+            {
+                door = PuzzleParts.ComboDoor(new Vector3(0, 0, 30));
+                first = PuzzleParts.Switch(door, new Vector3(-4, 1, 0));
+                second = PuzzleParts.Switch(door, new Vector3(4, 1, 0));
+            }, "Ann");
+            Animator anim = door.GetComponent<Animator>();
+            first.HitByMissile(12);
+            Assert.Equal(0, anim.GetInteger("openLock"));
+            Assert.Equal(0.3f, door.centerFillImage.fillAmount, 3);
+            first.HitByMissile(12);
+            first.HitByMissile(12);
+            Assert.Equal(1, anim.GetInteger("openLock"));
+            Assert.Equal(0, first.hp);
+            Assert.True(door.doorCollider.enabled);
+            second.HitByMissile(25);
+            Assert.Equal(2, anim.GetInteger("openLock"));
+            Assert.False(door.doorCollider.enabled);
+            Assert.Equal(2, door.activatedActivators.Count);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void TimedSwitchFallsBackAfterItsTimeCountedFromTheLastHit()
+        {
+            Int_SimpleDoor door = null;
+            Switch sw = null;
+            Play(() => { door = PuzzleParts.SimpleDoor(new Vector3(0, 0, 30), true); sw = PuzzleParts.Switch(door, new Vector3(0, 1, -4)); }, "Ann");
+            sw.HitByMissile(10);
+            Assert.True(door.slowTickingSource.isPlaying);
+            Wait(1.5f);
+            sw.HitByMissile(10);
+            Assert.True(Open(door));
+            Wait(1.9f);
+            Assert.True(Open(door));
+            Assert.Equal(0, sw.hp);
+            Assert.True(EngineHost.RunUntil(() => !Open(door), 0.7f));
+            Assert.Equal(sw.fullHP, sw.hp);
+            Assert.False(sw.isActivated);
+            Assert.False(door.slowTickingSource.isPlaying || door.fastTickingSource.isPlaying);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void MultiTriggerNeedsEveryPlayerEachDrainingAnEqualShare()
+        {
+            Int_Bridge bridge = null, timedBridge = null;
+            MultiTrigger mt = null, timedMt = null;
+            Play(() =>
+            {
+                bridge = PuzzleParts.Bridge(new Vector3(0, 0, 30));
+                mt = PuzzleParts.MultiTrigger(bridge, new Vector3(0, 0, -10), new Vector3(8, 2, 4));
+                timedBridge = PuzzleParts.Element<Int_Bridge>("TimedBridge", new Vector3(30, 0, 30), true, b => b.bridgeCollider = Build.Add<BoxCollider>(Build.Obj("Deck", b.transform)));
+                timedMt = PuzzleParts.MultiTrigger(timedBridge, new Vector3(0, 0, -10), new Vector3(8, 2, 4));
+            }, "Ann", "Bo", "Cy");
+            Vehicle ann = Tank(1), bo = Tank(2), cy = Tank(3);
+            Assert.True(mt.tilesPerPlayerNumber[2].activeSelf);
+            Assert.False(mt.tilesPerPlayerNumber[1].activeSelf);
+            mt.PlayerEntersTrigger(ann);
+            mt.PlayerEntersTrigger(ann);
+            Assert.Equal(60, mt.hp, 3);
+            mt.PlayerEntersTrigger(bo);
+            Assert.Equal(30, mt.hp, 3);
+            Assert.Equal("triggerOnMatBlue", mt.tilesRenderers[1].materials[0].name);
+            Assert.Equal("triggerOffMat", mt.tilesRenderers[2].materials[0].name);
+            mt.PlayerLeavesTrigger(bo);
+            Assert.Equal(60, mt.hp, 3);
+            Assert.False(Open(bridge));
+            mt.PlayerEntersTrigger(bo);
+            mt.PlayerEntersTrigger(cy);
+            Assert.True(Open(bridge));
+            mt.PlayerLeavesTrigger(cy);
+            Wait(4);
+            Assert.True(mt.isActivated);
+            Assert.True(bridge.bridgeCollider.enabled);
+
+            foreach (Vehicle v in new[] { ann, bo, cy }) timedMt.PlayerEntersTrigger(v);
+            Assert.True(Open(timedBridge));
+            timedMt.PlayerLeavesTrigger(cy);
+            Wait(1.9f);
+            Assert.True(timedBridge.bridgeCollider.enabled);
+            Assert.True(EngineHost.RunUntil(() => !timedBridge.bridgeCollider.enabled, 2));
+            Assert.Equal("Bridge_hidden", timedBridge.GetComponent<Animator>().currentState);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void SingleTriggerStartsAPlatformThatCarriesTheTankBetweenItsEnds()
+        {
+            Int_MovingPlatform platform = null;
+            Play(() =>
+            {
+                platform = PuzzleParts.MovingPlatform(new Vector3(-10, 0, 7), 12, true);
+                PuzzleParts.SingleTrigger(platform, new Vector3(0, 0, 0));
+            }, "Ann");
+            Vehicle ann = Tank(1);
+            Wait(1);
+            Assert.Equal(0, platform.platform.localPosition.z);
+            Drive(1, -90, 0.8f);
+            Assert.True(EngineHost.RunUntil(() => platform.platform.localPosition.z > 0, 2));
+            Assert.Equal(platform.platform, ann.transform.parent);
+            float z = ann.transform.position.z;
+            Assert.True(EngineHost.RunUntil(() => platform.platform.localPosition.z >= 12, 4));
+            Assert.True(ann.transform.position.z > z + 8);
+            Wait(1.5f);
+            Assert.True(platform.platform.localPosition.z < 12);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void SpikePatternWrapsAndTheDpsTargetAveragesAfterItsFirstSecond()
+        {
+            SpikeTrap trap = null;
+            DPSMeasurer dps = null;
+            Play(() =>
+            {
+                trap = PuzzleParts.SpikeTrap(new Vector3(20, 0, 20), trapTimeMode.PATTERN, 1, 0.5f, 2f);
+                dps = PuzzleParts.Crystal<DPSMeasurer>(new Vector3(-20, 1.5f, 20));
+            }, "Ann");
+            Animator anim = trap.GetComponentInChildren<Animator>();
+            var rises = new System.Collections.Generic.List<float>();
+            bool up = anim.GetBool("attack");
+            while (rises.Count < 4)
+            {
+                EngineHost.Frame();
+                if (anim.GetBool("attack") && !up) rises.Add(Time.time);
+                up = anim.GetBool("attack");
+            }
+            // Each gap is the activation (0.7 s warning and 1 s up) plus the next pattern wait:
+            // 0.5 s and 2 s in turn.
+            float[] gaps = { rises[1] - rises[0], rises[2] - rises[1], rises[3] - rises[2] };
+            Assert.Equal(2.2f, Mathf.Min(gaps[0], gaps[1]), 1);
+            Assert.Equal(3.7f, Mathf.Max(gaps[0], gaps[1]), 1);
+            Assert.Equal(gaps[0], gaps[2], 1);
+
+            dps.GetHitByMissile(10);
+            Wait(0.5f);
+            dps.GetHitByMissile(10);
+            Assert.Equal(0, dps.damagePerSecond);
+            Wait(1.5f);
+            dps.GetHitByMissile(10);
+            Assert.Equal(15, dps.damagePerSecond, 0);
+            dps.Reset();
+            Wait(3);
+            dps.GetHitByMissile(5);
+            Wait(1.5f);
+            dps.GetHitByMissile(5);
+            Assert.Equal(10 / 1.5f, dps.damagePerSecond, 0);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
     }
 }
