@@ -163,9 +163,9 @@ public static class PuzzleParts
     }
 
     /// <summary>A pad pushing along its forward direction.</summary>
-    public static Booster Booster(Vector3 position, float yaw = 0, bool slow = false)
+    public static Booster Booster(Vector3 position, float yaw = 0)
     {
-        GameObject go = Trigger(null, "Booster", slow ? "BoosterSlow" : "Booster", new Vector3(4, 2, 4), position);
+        GameObject go = Trigger(null, "Booster", "Booster", new Vector3(4, 2, 4), position);
         go.transform.rotation = Quaternion.Euler(0, yaw, 0);
         go.AddComponent<AudioSource>();
         return Build.Add<Booster>(go);
