@@ -17,6 +17,7 @@ public static class GameHost
         SceneManager.RegisterScene("LevelOverview", 2, OverviewScene.Build);
         SceneManager.RegisterScene("_TestLevel", 4, LevelScene.Build);
         SceneManager.RegisterScene("LevelEvaluation", 5, ResultsScene.Build);
+        SceneManager.RegisterScene("VehicleAssembly", 3, GarageScene.Build);
         var go = new GameObject("AirConsole");
         platform = go.AddComponent<AirConsole>();
         Object.DontDestroyOnLoad(go);
