@@ -119,7 +119,8 @@ namespace UnityEngine
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider?.transform;
+        /// <summary>As in Unity, the hit body's transform when the collider has one.</summary>
+        public Transform transform => rigidbody != null ? rigidbody.transform : collider?.transform;
         public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
