@@ -108,6 +108,7 @@ public static class Templates
             d.countsAsGroundedOn = 1 << groundLayer;
             d.pushAwayFrom = 0;
             d.maxPositiveSpeed = 10; d.basicMaxSpeed = 10; d.driveForceMulti = 1; d.dragForceMulti = 1;
+            d.boostForceMulti = 2; d.boostForceMultiSlow = 1;
         });
         Build.Set(vehicle, v =>
         {
