@@ -17,6 +17,9 @@ public static class GameHost
         SceneManager.RegisterScene("LevelOverview", 2, OverviewScene.Build);
         SceneManager.RegisterScene("_TestLevel", 4, LevelScene.Build);
         SceneManager.RegisterScene("LevelEvaluation", 5, ResultsScene.Build);
+        SceneManager.RegisterScene("VehicleAssembly", 3, GarageScene.Build);
+        SceneManager.RegisterScene("Arena2", 6, ArenaScene.Build);
+        SceneManager.RegisterScene("ArenaEndScreen", 7, ArenaEndScene.Build);
         var go = new GameObject("AirConsole");
         platform = go.AddComponent<AirConsole>();
         Object.DontDestroyOnLoad(go);

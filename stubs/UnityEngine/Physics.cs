@@ -129,9 +129,9 @@ namespace UnityEngine
     public class Collision
     {
         public Collider collider { get; internal set; }
-        /// <summary>As in Unity, the other body's object when its collider has one.</summary>
-        public GameObject gameObject => transform.gameObject;
-        public Transform transform => rigidbody != null ? rigidbody.transform : collider.transform;
+        // as in Unity: the body's object when the collider has one
+        public GameObject gameObject => collider.attachedRigidbody != null ? collider.attachedRigidbody.gameObject : collider.gameObject;
+        public Transform transform => gameObject.transform;
         public Rigidbody rigidbody => collider.attachedRigidbody;
         public Vector3 relativeVelocity { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
