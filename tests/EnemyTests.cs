@@ -12,7 +12,7 @@ namespace Game.Tests
         static towerType towerKind = towerType.MISSILE;
 
         /// <summary>A level with the start tile at the origin, an enemy group of three ahead and a tower to the side.</summary>
-        static void EnemyLevel()
+        internal static void EnemyLevel()
         {
             LevelScene.Ground(Vector3.zero, 200);
             Level.Common(out GameLogic gl);
