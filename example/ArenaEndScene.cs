@@ -33,25 +33,6 @@ public static class ArenaEndScene
     static VehicleConfiguration GarageTank(Vector3 position)
     {
         GameObject t = global::Build.Obj("RankedTank", null, position);
-        return global::Build.Add<VehicleConfiguration>(t, c =>
-        {
-            c.baseTankModel = global::Build.Obj("BaseTank", t.transform);
-            c.baseTankModel.AddComponent<MeshRenderer>();
-            c.tankArmorModels = Models(t.transform, "Armor", 3);
-            c.tankEngineModels = Models(t.transform, "Engine", 3);
-            c.cannonModels = Models(t.transform, "CannonModel", 4);
-            c.gatlingModels = Models(t.transform, "GatlingModel", 4);
-            c.howitzerModels = Models(t.transform, "HowitzerModel", 4);
-            c.laserModels = Models(t.transform, "LaserModel", 4);
-            c.tankMaterials = new Material[Templates.playerColors.Length];
-            for (int i = 0; i < c.tankMaterials.Length; i++) c.tankMaterials[i] = new Material { color = Templates.playerColors[i], name = "Skin" + i };
-        });
-    }
-
-    static GameObject[] Models(Transform parent, string name, int count)
-    {
-        var models = new GameObject[count];
-        for (int i = 0; i < count; i++) { models[i] = global::Build.Obj(name + i, parent); models[i].AddComponent<MeshRenderer>(); models[i].SetActive(false); }
-        return models;
+        return global::Build.Add<VehicleConfiguration>(t, c => Templates.Models(c, t.transform));
     }
 }

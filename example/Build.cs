@@ -36,7 +36,8 @@ public static class Build
     public static T Child<T>(Transform parent, string name, Vector3 position = default, Action<T> set = null) where T : Component =>
         Add(Obj(name, parent, position), set);
 
-    public static readonly AudioMixer mixer = new AudioMixer { name = "Master" };
+    /// <summary>The one mixer every placeholder group plays into; new with each start.</summary>
+    public static AudioMixer mixer;
 
     /// <summary>
     /// Gives every serialized field of an engine type that is still null a placeholder: art is a

@@ -11,6 +11,7 @@ public static class GameHost
     public static void Start(System.Action hooks = null)
     {
         EngineHost.Reset();
+        Build.mixer = new UnityEngine.Audio.AudioMixer { name = "Master" };
         hooks?.Invoke();
         SceneManager.RegisterScene("TitleScreen", 0, TitleScenes.TitleScreen);
         SceneManager.RegisterScene("Intro", 1, TitleScenes.Intro);

@@ -45,13 +45,6 @@ public static class GarageScene
         return box;
     }
 
-    static GameObject[] Models(Transform parent, string name, int count)
-    {
-        var models = new GameObject[count];
-        for (int i = 0; i < count; i++) { models[i] = global::Build.Obj(name + i, parent); models[i].AddComponent<MeshRenderer>(); models[i].SetActive(false); }
-        return models;
-    }
-
     /// <summary>The garage tank: the configuration at its root, with an Animator child and an AudioSource.</summary>
     public static GameObject Tank()
     {
@@ -60,17 +53,8 @@ public static class GarageScene
         tank.AddComponent<AudioSource>();
         global::Build.Add<VehicleConfiguration>(tank, c =>
         {
-            c.baseTankModel = global::Build.Obj("BaseTank", tank.transform);
-            c.baseTankModel.AddComponent<MeshRenderer>();
-            c.tankArmorModels = Models(tank.transform, "Armor", 3);
-            c.tankEngineModels = Models(tank.transform, "Engine", 3);
-            c.cannonModels = Models(tank.transform, "CannonModel", 3);
-            c.gatlingModels = Models(tank.transform, "GatlingModel", 3);
-            c.howitzerModels = Models(tank.transform, "HowitzerModel", 3);
-            c.laserModels = Models(tank.transform, "LaserModel", 3);
+            Templates.Models(c, tank.transform);
             c.vaAnim = global::Build.Obj("Animator", tank.transform).AddComponent<Animator>();
-            c.tankMaterials = new Material[Templates.playerColors.Length];
-            for (int i = 0; i < c.tankMaterials.Length; i++) c.tankMaterials[i] = new Material { color = Templates.playerColors[i], name = "Skin" + i };
         });
         return tank;
     }

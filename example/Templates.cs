@@ -25,6 +25,21 @@ public static class Templates
         return models;
     }
 
+    /// <summary>A configuration's models (base, 3 armours, 3 engines, 4 levels a weapon) and its skins.</summary>
+    public static void Models(VehicleConfiguration c, Transform parent)
+    {
+        c.baseTankModel = Build.Obj("BaseTank", parent);
+        c.baseTankModel.AddComponent<MeshRenderer>();
+        c.tankArmorModels = Models(parent, "Armor", 3);
+        c.tankEngineModels = Models(parent, "Engine", 3);
+        c.cannonModels = Models(parent, "CannonModel", 4);
+        c.gatlingModels = Models(parent, "GatlingModel", 4);
+        c.howitzerModels = Models(parent, "HowitzerModel", 4);
+        c.laserModels = Models(parent, "LaserModel", 4);
+        c.tankMaterials = new Material[playerColors.Length];
+        for (int i = 0; i < playerColors.Length; i++) c.tankMaterials[i] = new Material { color = playerColors[i], name = "Skin" + i };
+    }
+
     public static Missile Shell(string name, missileType type)
     {
         GameObject go = Template(name);
@@ -91,16 +106,7 @@ public static class Templates
         config = Build.Add<VehicleConfiguration>(model, c =>
         {
             c.vehicle = vehicle;
-            c.baseTankModel = Build.Obj("BaseTank", model.transform);
-            c.baseTankModel.AddComponent<MeshRenderer>();
-            c.tankArmorModels = Models(model.transform, "Armor", 3);
-            c.tankEngineModels = Models(model.transform, "Engine", 3);
-            c.cannonModels = Models(model.transform, "CannonModel", 4);
-            c.gatlingModels = Models(model.transform, "GatlingModel", 4);
-            c.howitzerModels = Models(model.transform, "HowitzerModel", 4);
-            c.laserModels = Models(model.transform, "LaserModel", 4);
-            c.tankMaterials = new Material[playerColors.Length];
-            for (int i = 0; i < playerColors.Length; i++) c.tankMaterials[i] = new Material { color = playerColors[i], name = "Skin" + i };
+            Models(c, model.transform);
         });
         driver = Build.Child<Driver>(tank.transform, "Driver", default, d =>
         {

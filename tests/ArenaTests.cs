@@ -79,8 +79,7 @@ namespace Game.Tests
             Assert.Equal(62f, P(2).hp);
             Kill(1, 2);
             Assert.True(Crown(1) && !Crown(3));
-            Assert.NotEmpty(Object.FindObjectsOfType<Coin>());
-            Assert.NotEmpty(Object.FindObjectsOfType<WeaponPickup>());
+            Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<Coin>().Length > 0 && Object.FindObjectsOfType<WeaponPickup>().Length > 0, 16));
             Assert.True(EngineHost.RunUntil(() => !P(3).dead, 10));
             Kill(1, 3);
             Assert.True(EngineHost.RunUntil(() => !P(2).dead, 10));

@@ -8,11 +8,9 @@ namespace Game.Tests
     public class EnemyTests : GameTest
     {
         const string scene = "EnemyLevel";
-        static enemyType groupType = enemyType.MELEE;
-        static towerType towerKind = towerType.MISSILE;
 
         /// <summary>A level with the start tile at the origin, an enemy group of three ahead and a tower to the side.</summary>
-        internal static void EnemyLevel()
+        internal static void EnemyLevel(enemyType groupType = enemyType.MELEE, towerType towerKind = towerType.MISSILE)
         {
             LevelScene.Ground(Vector3.zero, 200);
             Level.Common(out GameLogic gl);
@@ -117,10 +115,8 @@ namespace Game.Tests
 
         GameLogic ToLevel(string[] names, enemyType enemies = enemyType.MELEE, towerType tower = towerType.MISSILE)
         {
-            groupType = enemies;
-            towerKind = tower;
             Random.InitState(5);
-            UnityEngine.SceneManagement.SceneManager.RegisterScene(scene, 10, EnemyLevel);
+            UnityEngine.SceneManagement.SceneManager.RegisterScene(scene, 10, () => EnemyLevel(enemies, tower));
             ToOverview(names);
             SceneController.instance.LoadSceneWithDelay(scene);
             Assert.True(EngineHost.RunUntil(() => Scene == scene && Find<GameLogic>().allowInput, 20));

@@ -21,6 +21,7 @@ namespace Game.Tests
         {
             ResetStatics();
             GameHost.Start();
+            UnityEngine.Random.InitState(1);
             Debug.exceptionCount = 0;
         }
 

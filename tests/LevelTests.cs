@@ -14,7 +14,6 @@ namespace Game.Tests
         {
             ToOverview(names);
             LevelOverview lo = Find<LevelOverview>();
-            lo.levelNames = new[] { "_TestLevel" };
             lo.TriggerEntered("_TestLevel");
             Assert.True(EngineHost.RunUntil(() => Scene == "_TestLevel" && Find<GameLogic>().allowInput, 15));
             return Find<GameLogic>();

@@ -10,7 +10,7 @@ namespace Game.Tests
 
         GameLogic ToEnemyLevel()
         {
-            UnityEngine.SceneManagement.SceneManager.RegisterScene("EnemyLevel", 10, EnemyTests.EnemyLevel);
+            UnityEngine.SceneManagement.SceneManager.RegisterScene("EnemyLevel", 10, () => EnemyTests.EnemyLevel());
             SceneController.instance.LoadSceneWithDelay("EnemyLevel", true);
             Assert.True(EngineHost.RunUntil(() => Mixer("menuVolume") == -80, 3));
             Assert.True(EngineHost.RunUntil(() => Scene == "EnemyLevel" && Find<GameLogic>().allowInput, 20));
