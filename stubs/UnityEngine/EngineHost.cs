@@ -237,22 +237,17 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime => EngineHost.frameTime;
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static int frameCount { get; private set; }
         public static float timeScale = 1f;
-        public static float fixedTime => time;
         internal static bool inFixed;
-        internal static float levelLoadTime;
         static float frameDelta;
 
         internal static void BeginFrame()
         {
-            frameCount++;
             unscaledTime += EngineHost.frameTime;
             frameDelta = EngineHost.frameTime * timeScale;
             time += frameDelta;
         }
-        internal static void Reset() { time = 0; unscaledTime = 0; frameCount = 0; timeScale = 1; frameDelta = 0; levelLoadTime = 0; }
+        internal static void Reset() { time = 0; unscaledTime = 0; timeScale = 1; frameDelta = 0; }
     }
 
     public class YieldInstruction { }

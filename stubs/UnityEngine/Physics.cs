@@ -8,17 +8,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum RigidbodyConstraints { None = 0, FreezeRotation = 112, FreezeAll = 126 }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public struct LayerMask
     {
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-        public static int GetMask(params string[] names) => names.Aggregate(0, (m, n) => m | (1 << NameToLayer(n)));
-        public static int NameToLayer(string name) => name == "Ignore Raycast" ? 2 : name == "Default" ? 0 : Math.Abs(name.GetHashCode() % 24) + 8;
     }
 
     public class Collider : Component
@@ -67,51 +62,20 @@ namespace UnityEngine
         }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        public override Bounds bounds => Physics.BoxBounds(transform, center, new Vector3(radius * 2, height, radius * 2));
-    }
-
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh;
-        public bool convex;
-    }
-
     public class Rigidbody : Component
     {
         public float mass = 1f, drag, angularDrag = 0.05f;
         public Vector3 velocity, angularVelocity;
         public bool useGravity = true, isKinematic;
-        public RigidbodyConstraints constraints;
-        public CollisionDetectionMode collisionDetectionMode;
-        public RigidbodyInterpolation interpolation;
         internal Vector3 force;
         public Vector3 centerOfMass;
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: force += f / mass; break;
-                case ForceMode.Acceleration: force += f; break;
-                case ForceMode.Impulse: velocity += f / mass; break;
-                default: velocity += f; break;
-            }
-        }
-        public void AddRelativeForce(Vector3 f, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(f), mode);
+        public void AddForce(Vector3 f) => force += f / mass;
         public void MoveRotation(Quaternion r) => transform.rotation = r;
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void Sleep() { velocity = Vector3.zero; }
         public void WakeUp() { }
     }
-
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 
     public struct RaycastHit
     {
@@ -124,8 +88,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
-    public class ContactPoint { public Vector3 point, normal; }
-
     public class Collision
     {
         public Collider collider { get; internal set; }
@@ -133,9 +95,6 @@ namespace UnityEngine
         public GameObject gameObject => collider.attachedRigidbody != null ? collider.attachedRigidbody.gameObject : collider.gameObject;
         public Transform transform => gameObject.transform;
         public Rigidbody rigidbody => collider.attachedRigidbody;
-        public Vector3 relativeVelocity { get; internal set; }
-        public ContactPoint[] contacts { get; internal set; }
-        public ContactPoint GetContact(int i) => contacts[i];
     }
 
     public static class Physics
@@ -144,10 +103,9 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         public static bool queriesHitTriggers = true;
         static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
-        static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
         static Dictionary<(int, int), (Collider a, Collider b, bool trigger)> touching = new Dictionary<(int, int), (Collider, Collider, bool)>();
 
-        internal static void Reset() { ignored.Clear(); ignoredLayers.Clear(); touching.Clear(); }
+        internal static void Reset() { ignored.Clear(); touching.Clear(); }
 
         internal static Bounds BoxBounds(Transform t, Vector3 center, Vector3 size)
         {
@@ -164,25 +122,19 @@ namespace UnityEngine
             if (a == null || b == null) return;
             if (ignore) ignored.Add(Key(a, b)); else ignored.Remove(Key(a, b));
         }
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
-        {
-            var k = a < b ? (a, b) : (b, a);
-            if (ignore) ignoredLayers.Add(k); else ignoredLayers.Remove(k);
-        }
 
         static IEnumerable<Collider> AllLive() =>
             GameObject.all.ToArray().Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider>()).Where(c => c.Live);
 
-        static bool Query(Collider c, int mask, QueryTriggerInteraction q) =>
-            (mask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers));
+        static bool Query(Collider c, int mask) => (mask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || queriesHitTriggers);
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             var ray = new Ray(origin, direction);
             var hits = new List<RaycastHit>();
             foreach (Collider c in AllLive())
             {
-                if (!Query(c, layerMask, q)) continue;
+                if (!Query(c, layerMask)) continue;
                 // as in Unity, a ray that starts inside a collider does not hit it
                 if (c.bounds.Contains(origin)) continue;
                 if (c.Raycast(ray, out float d) && d <= maxDistance)
@@ -191,9 +143,9 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            RaycastHit[] all = RaycastAll(origin, direction, maxDistance, layerMask, q);
+            RaycastHit[] all = RaycastAll(origin, direction, maxDistance, layerMask);
             hit = all.FirstOrDefault();
             return all.Length > 0;
         }
@@ -201,14 +153,14 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
 
         /// <summary>A ray against colliders grown by the radius.</summary>
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             var ray = new Ray(origin, direction);
             hit = default;
             float best = float.PositiveInfinity;
             foreach (Collider c in AllLive())
             {
-                if (!Query(c, layerMask, q)) continue;
+                if (!Query(c, layerMask)) continue;
                 Bounds b = c.bounds;
                 if (b.SqrDistance(origin) <= radius * radius) continue;
                 b.extents += Vector3.one * radius;
@@ -221,8 +173,8 @@ namespace UnityEngine
             return best < float.PositiveInfinity;
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            AllLive().Where(c => Query(c, layerMask, q) && c.bounds.SqrDistance(position) <= radius * radius)
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
+            AllLive().Where(c => Query(c, layerMask) && c.bounds.SqrDistance(position) <= radius * radius)
                      .OrderBy(c => c.bounds.SqrDistance(position)).ToArray();
 
         /// <summary>One fixed step: integrate rigidbodies, then raise enter/exit messages.</summary>
@@ -247,8 +199,6 @@ namespace UnityEngine
                         if (b.attachedRigidbody == rb) continue;
                         var key = Key(a, b);
                         if (now.ContainsKey(key) || ignored.Contains(key)) continue;
-                        int la = a.gameObject.layer, lb = b.gameObject.layer;
-                        if (ignoredLayers.Contains(la < lb ? (la, lb) : (lb, la))) continue;
                         if (a.Overlaps(b)) now[key] = (a, b, a.isTrigger || b.isTrigger);
                     }
             }
@@ -268,13 +218,7 @@ namespace UnityEngine
 
         static void Send(Collider self, Collider other, string message)
         {
-            object arg = other;
-            if (message == "OnCollisionEnter")
-            {
-                Rigidbody ra = self.attachedRigidbody, rb = other.attachedRigidbody;
-                Vector3 p = other.bounds.ClosestPoint(self.transform.position);
-                arg = new Collision { collider = other, relativeVelocity = (rb?.velocity ?? Vector3.zero) - (ra?.velocity ?? Vector3.zero), contacts = new[] { new ContactPoint { point = p, normal = (self.transform.position - p).normalized } } };
-            }
+            object arg = message == "OnCollisionEnter" ? new Collision { collider = other } : (object)other;
             EngineHost.SendToObject(self.gameObject, message, arg);
             Rigidbody body = self.attachedRigidbody;
             if (body != null && body.gameObject != self.gameObject) EngineHost.SendToObject(body.gameObject, message, arg);

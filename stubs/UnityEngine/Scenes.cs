@@ -13,9 +13,6 @@ namespace UnityEngine.SceneManagement
         internal int handle;
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded { get { int h = handle; return h != 0 && SceneManager.loaded.Any(s => s.handle == h); } }
-        public bool IsValid() => handle != 0;
-        public GameObject[] GetRootGameObjects() { int h = handle; return GameObject.all.Where(g => !g.destroyed && g.transform.parent == null && g.ownerScene.handle == h).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
@@ -35,7 +32,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static int sceneCount => loaded.Count;
-        public static int sceneCountInBuildSettings => registered.Count;
 
         /// <summary>Host-only: registers a scene and the function that creates its contents.</summary>
         public static void RegisterScene(string name, int buildIndex, Action build)
@@ -54,21 +50,13 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneAt(int i) => loaded[i];
 
         static Entry Find(string name) => registered.FirstOrDefault(e => e.name == name) ?? throw new ArgumentException("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
-        static Entry Find(int index) => registered.FirstOrDefault(e => e.index == index) ?? throw new ArgumentException("Scene with build index " + index + " couldn't be loaded");
 
         /// <summary>Loads at the end of this frame's updates, as Unity does.</summary>
         public static void LoadScene(string name, LoadSceneMode mode = LoadSceneMode.Single) => pending.Add((Find(name), mode, null));
-        public static void LoadScene(int index, LoadSceneMode mode = LoadSceneMode.Single) => pending.Add((Find(index), mode, null));
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single)
         {
             var op = new AsyncOperation();
             pending.Add((Find(name), mode, op));
-            return op;
-        }
-        public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            var op = new AsyncOperation();
-            pending.Add((Find(index), mode, op));
             return op;
         }
 
@@ -109,7 +97,6 @@ namespace UnityEngine.SceneManagement
             catch (Exception ex) { Debug.LogException(ex); }
             finally { building = false; }
             if (mode == LoadSceneMode.Additive) { active = previous; foreach (GameObject go in GameObject.all) if (!before.Contains(go) && go.transform.parent == null) go.ownerScene = scene; }
-            Time.levelLoadTime = Time.time;
             foreach (GameObject go in GameObject.all.ToArray())
                 if (!before.Contains(go) && go.transform.parent == null) EngineHost.Activate(go);
             if (sceneLoaded != null)

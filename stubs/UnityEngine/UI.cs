@@ -4,25 +4,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode;
         public Camera worldCamera;
-        public int sortingOrder;
     }
 
-    public class RectTransform : Transform
-    {
-        public Vector2 sizeDelta, anchoredPosition;
-    }
+    public class RectTransform : Transform { }
 
     public class CanvasRenderer : Component
     {
         internal float alpha = 1;
         public float GetAlpha() => alpha;
-        public void SetAlpha(float a) => alpha = a;
     }
 }
 
@@ -31,7 +23,6 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         RectTransform rect;
         readonly CanvasRenderer renderer = new CanvasRenderer();
         float fadeFrom, fadeTo, fadeTime, fadeElapsed;
@@ -63,31 +54,15 @@ namespace UnityEngine.UI
         }
     }
 
-    public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
     public class Image : Graphic
     {
-        public Sprite sprite, overrideSprite;
+        public Sprite sprite;
         public float fillAmount = 1;
-        public bool preserveAspect, fillClockwise = true;
-        public FillMethod fillMethod;
-        public Type type;
-        public enum Type { Simple, Sliced, Tiled, Filled }
     }
-
-    public class RawImage : Graphic { public Texture texture; }
 
     public class Text : Graphic
     {
         public string text = "";
-        public int fontSize = 14;
-        public TextAnchor alignment;
     }
 
-    public class Outline : Behaviour { public Color effectColor = Color.black; }
-}
-
-namespace UnityEngine
-{
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 }
