@@ -102,6 +102,12 @@ namespace Game.Tests
             EndController end = Find<EndController>();
             Assert.Equal("_TestLevel", end.levelNameText.text);
             Assert.Equal(new[] { true, true, false }, end.coinInfoUIs.Take(3).Select(c => c.gameObject.activeSelf));
+            Wait(2);
+            Say(1, "{\"action\":\"continue\"}");
+            Assert.True(EngineHost.RunUntil(() => Scene == "LevelOverview", 3));
+            var best = System.TimeSpan.FromSeconds(time);
+            LevelSelectionTrigger pad = Object.FindObjectsOfType<LevelSelectionTrigger>().Single(p => p.levelName == "_TestLevel");
+            Assert.Equal(string.Format("{0:00}:{1:00}:{2:00}", best.Minutes, best.Seconds, best.Milliseconds / 10), pad.timeTM.text);
             Assert.Equal(0, Debug.exceptionCount);
         }
 
