@@ -11,14 +11,10 @@ public static class ArenaScene
         Level.Common(out GameLogic gl);
         Level.StartPositions(null, "StartPositions", new Vector3(0, 0.6f, 0));
 
-        // The arena tank: hit by shells (tag), friendly fire, a particle slot for each weapon pickup
-        // and for the health pickup (slot 3).
+        // The arena tank: hit by shells (tag), a particle slot for the health pickup (slot 3).
         Transform tank = gl.playerPrefab.transform.GetChild(0);
         tank.tag = "Player";
-        Vehicle v = tank.GetComponent<Vehicle>();
-        v.allowFriendlyFire = true;
-        v.coinPickupParticles = Particles(tank, "PickupParticles", 4);
-        v.weaponPickupParticles = Particles(tank, "WeaponParticles", 4);
+        tank.GetComponent<Vehicle>().coinPickupParticles = Templates.Particles(tank, "PickupParticles", 4);
         gl.sfx.levelTriggerCountdown = new AudioClip[] { new AudioClip(), new AudioClip(), new AudioClip(), new AudioClip() };
 
         GameObject pickups = global::Build.Obj("Pickups");
@@ -28,17 +24,7 @@ public static class ArenaScene
             global::Build.Add<Animator>(global::Build.Obj("Model", h.transform));
             global::Build.Add<Coin>(h);
         }
-        for (int i = 0; i < 2; i++)
-        {
-            GameObject w = Pickup(pickups.transform, "WeaponPickup" + i, new Vector3(i * 40 - 20, 0.6f, -20), "WeaponPickup");
-            global::Build.Add<WeaponPickup>(w, p =>
-            {
-                p.randomizeWeaponInt = true;
-                p.weaponModels = new GameObject[4];
-                p.fxGameObjects = new GameObject[4];
-                for (int k = 0; k < 4; k++) { p.weaponModels[k] = global::Build.Obj("Model" + k, w.transform); p.fxGameObjects[k] = global::Build.Obj("Fx" + k, w.transform); }
-            });
-        }
+        for (int i = 0; i < 2; i++) CombatParts.WeaponPickup(pickups.transform, new Vector3(i * 40 - 20, 0.6f, -20), 0, true);
 
         GameObject canvas = global::Build.Obj("PvPCanvas");
         var boxes = new PvPIngameUIBox[6];
@@ -48,6 +34,7 @@ public static class ArenaScene
                 b.backgroundsByColorIndex = new Sprite[Templates.playerColors.Length];
                 for (int k = 0; k < b.backgroundsByColorIndex.Length; k++) b.backgroundsByColorIndex[k] = new Sprite { name = "Background" + k };
             });
+        foreach (PvPIngameUIBox b in boxes) b.crownImage.enabled = false;
         global::Build.Add<PvPLogic>(gl.gameObject, p =>
         {
             p.gl = gl;
@@ -65,13 +52,6 @@ public static class ArenaScene
         GameObject go = global::Build.Obj(name, parent, position, tag);
         global::Build.Add<BoxCollider>(go, c => { c.size = new Vector3(2, 2, 2); c.isTrigger = true; });
         return go;
-    }
-
-    static ParticleSystem[] Particles(Transform parent, string name, int count)
-    {
-        var ps = new ParticleSystem[count];
-        for (int i = 0; i < count; i++) ps[i] = global::Build.Obj(name + i, parent).AddComponent<ParticleSystem>();
-        return ps;
     }
 
     static Text[] Texts(Transform parent, string name) =>

@@ -73,6 +73,7 @@ public static class Build
         }
         if (t == typeof(Transform)) return Obj(name, parent).transform;
         if (t == typeof(RectTransform)) return Add<Image>(Obj(name, parent)).rectTransform;
+        if (t == typeof(AudioSource)) { var s = Obj(name, parent).AddComponent<AudioSource>(); s.clip = new AudioClip { name = name }; return s; }
         if (t == typeof(Image)) return Add<Image>(Obj(name, parent), i => i.sprite = new Sprite { name = name });
         if (t == typeof(GameObject) && !name.ToLower().Contains("prefab")) return Obj(name, parent);
         if (!typeof(Component).IsAssignableFrom(t) || t.Assembly != typeof(GameObject).Assembly || t.IsAbstract) return null;

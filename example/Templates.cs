@@ -73,7 +73,7 @@ public static class Templates
     {
         Missile shell = Shell("Shell", missileType.PLAYER);
         Gatling gatling = Weapon<Gatling>("Gatling", WeaponType.GATLING, shell);
-        gatling.gameObject.AddComponent<AudioSource>();
+        gatling.gameObject.AddComponent<AudioSource>().clip = new AudioClip { name = "GatlingSound" };
         // the howitzer and the laser shoot along their exit point's up axis, the others against it
         Howitzer howitzer = Weapon<Howitzer>("Howitzer", WeaponType.HOWITZER, shell);
         howitzer.exitPoint.localRotation = Quaternion.Euler(90, 0, 0);
@@ -82,7 +82,7 @@ public static class Templates
         Laser laser = Weapon<Laser>("Laser", WeaponType.LASER, shell);
         laser.exitPoint.localRotation = Quaternion.Euler(90, 0, 0);
         laser.layerMaskForRaycast = Physics.DefaultRaycastLayers;
-        laser.gameObject.AddComponent<AudioSource>();
+        laser.gameObject.AddComponent<AudioSource>().clip = new AudioClip { name = "LaserSound" };
         return new[] { Weapon<Cannon>("Cannon", WeaponType.CANNON, shell).gameObject, gatling.gameObject, howitzer.gameObject, laser.gameObject };
     }
 
@@ -93,7 +93,7 @@ public static class Templates
         GameObject tank = Build.Obj("Tank", root.transform, default, "Player");
         tank.layer = playerLayer;
         var rb = tank.AddComponent<Rigidbody>();
-        rb.mass = 10; rb.drag = 2;
+        rb.mass = 10;
         // shots find the Vehicle on the parent of the collider they hit
         GameObject body = Build.Obj("Body", tank.transform, default, "Player");
         body.layer = playerLayer;
@@ -125,13 +125,24 @@ public static class Templates
             v.weaponPrefabs = WeaponSet();
             v.fullHP = 100;
             v.valuePerCoin = new[] { 1, 1, 1 };
-            v.coinPickupParticles = new[] { Build.Obj("CoinParticles", tank.transform).AddComponent<ParticleSystem>() };
-            v.meleeGetHitParticles = new[] { Build.Obj("MeleeHitParticles", tank.transform).AddComponent<ParticleSystem>() };
-            v.weaponPickupParticles = new ParticleSystem[0];
+            v.coinPickupParticles = Particles(tank.transform, "CoinParticles", 1);
+            v.meleeGetHitParticles = Particles(tank.transform, "MeleeHitParticles", 1);
+            // a particle slot for each weapon a pickup gives
+            v.weaponPickupParticles = Particles(tank.transform, "WeaponParticles", 4);
+            // shells hurt fellow tanks, by the level's friendly-fire multiplier
+            v.allowFriendlyFire = true;
             v.lifebarFull = Color.green; v.lifebarLow = Color.red;
             v.rendererForBounds = tank.AddComponent<MeshRenderer>();
         });
+        vehicle.arenaCrown.SetActive(false);
         return root;
+    }
+
+    public static ParticleSystem[] Particles(Transform parent, string name, int count)
+    {
+        var ps = new ParticleSystem[count];
+        for (int i = 0; i < count; i++) ps[i] = Build.Obj(name + i, parent).AddComponent<ParticleSystem>();
+        return ps;
     }
 
     public static GameObject DropShip()

@@ -159,6 +159,7 @@ namespace Game.Tests
         public void FriendlyFireHurtsTheTankInFrontOnlyWhenTheLevelAllowsIt()
         {
             Play(start => start.playerSpawnPositions[1].localPosition = new Vector3(0, 0.6f, 8), cannon, cannon);
+            Tank(1).allowFriendlyFire = false;
             Say(1, "{\"action\":\"fire\"}");
             Wait(1);
             Assert.Equal(100, Tank(2).hp);
@@ -194,19 +195,7 @@ namespace Game.Tests
         public void WeaponPickupSwapsTheTanksWeapon()
         {
             WeaponPickup pickup = null;
-            Play(_ =>
-            {
-                Vehicle template = Find<GameLogic>().playerPrefab.GetComponentInChildren<Vehicle>(true);
-                template.weaponPickupParticles = Enumerable.Range(0, 4).Select(i => Build.Obj("WeaponParticles" + i, template.transform).AddComponent<ParticleSystem>()).ToArray();
-                GameObject go = Build.Obj("WeaponPickup", Tile(), new Vector3(0, 0.6f, 6), "WeaponPickup");
-                Build.Add<BoxCollider>(go, c => { c.size = new Vector3(2, 2, 2); c.isTrigger = true; });
-                pickup = Build.Add<WeaponPickup>(go, p =>
-                {
-                    p.weaponInt = laser;
-                    p.weaponModels = new[] { Build.Obj("Model", go.transform) };
-                    p.fxGameObjects = new[] { Build.Obj("Fx", go.transform) };
-                });
-            }, cannon);
+            Play(_ => pickup = CombatParts.WeaponPickup(Tile(), new Vector3(0, 0.6f, 6), laser), cannon);
             Say(1, "{\"action\":\"accelerate\"}");
             EngineHost.RunUntil(() => !pickup.gameObject.activeSelf, 5);
             Say(1, "{\"action\":\"accelerate-up\"}");

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: plain physics. Colliders have world bounds (box and sphere from
 // their size and the transform); rays and overlaps test enabled colliders of active objects;
-// rigidbodies integrate forces (no gravity, no contact response) and raise trigger and collision
-// messages when their colliders start or stop overlapping others.
+// rigidbodies integrate forces (no gravity, no contact response, plain friction on the ground) and
+// raise trigger and collision messages when their colliders start or stop overlapping others.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -181,15 +181,18 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             var bodies = GameObject.all.ToArray().Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).Where(r => !r.destroyed).ToList();
+            var live = AllLive().ToList();
             foreach (Rigidbody rb in bodies)
             {
                 if (rb.isKinematic) { rb.force = Vector3.zero; continue; }
                 rb.velocity += rb.force * dt;
                 rb.force = Vector3.zero;
                 rb.velocity *= Mathf.Clamp01(1f - rb.drag * dt);
+                // contact friction: a body resting on a collider below it slows by a constant rate
+                float speed = rb.velocity.magnitude;
+                if (speed > 0 && OnGround(rb, live)) rb.velocity *= Mathf.Max(0, speed - friction * dt) / speed;
                 rb.transform.position += rb.velocity * dt;
             }
-            var live = AllLive().ToList();
             var now = new Dictionary<(int, int), (Collider a, Collider b, bool trigger)>();
             foreach (Rigidbody rb in bodies)
             {
@@ -208,6 +211,21 @@ namespace UnityEngine
                 if (!previous.ContainsKey(kv.Key)) Notify(kv.Value.a, kv.Value.b, kv.Value.trigger ? "OnTriggerEnter" : "OnCollisionEnter");
             foreach (var kv in previous)
                 if (!now.ContainsKey(kv.Key) && kv.Value.trigger && kv.Value.a.Live && kv.Value.b.Live) Notify(kv.Value.a, kv.Value.b, "OnTriggerExit");
+        }
+
+        /// <summary>Ground friction as a constant deceleration: a tank at top speed coasts about 4.5 units.</summary>
+        const float friction = 9f, skin = 0.25f;
+
+        /// <summary>Whether a solid collider of the body lies on another solid collider, within the skin below it.</summary>
+        static bool OnGround(Rigidbody rb, List<Collider> live)
+        {
+            foreach (Collider a in rb.GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == rb))
+            {
+                Bounds own = a.bounds;
+                var feet = new Bounds(own.center - new Vector3(0, own.extents.y + skin / 2, 0), new Vector3(own.size.x, skin, own.size.z));
+                if (live.Any(b => !b.isTrigger && b.attachedRigidbody != rb && b.bounds.center.y < own.min.y && b.bounds.Intersects(feet))) return true;
+            }
+            return false;
         }
 
         static void Notify(Collider a, Collider b, string message)
