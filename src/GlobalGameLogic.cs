@@ -104,6 +104,14 @@ public class GlobalGameLogic : MonoBehaviour
 		totalCoinsPerLevel.Add("017 Now We Fight", 6);
     }
 
+	/// <summary>A hash of the string's characters that is the same in every run.</summary>
+	static int StableHash(string s)
+	{
+		int hash = 0;
+		foreach (char c in s) hash = hash * 31 + c;
+		return hash;
+	}
+
 	/// <summary>
 	/// Runs once per session; the flag is set only at the end, so the remote values and the hash
 	/// bucket are fixed after the first call.
@@ -125,7 +133,7 @@ public class GlobalGameLogic : MonoBehaviour
 			{
 				string uid = AirConsole.instance.GetUID(-1);
 				// Buckets by the screen UID so the same screen tends to land in the same group.
-				int hash = uid.GetHashCode();
+				int hash = StableHash(uid);
 				// Maps the hash to roughly 0..1, e.g. hash 858993459 gives about 0.4, which falls
 				// into version 2. Mathf.Abs throws on int.MinValue.
 				float abVal = Mathf.Abs(hash) / 2147483647f;
@@ -166,7 +174,7 @@ public class GlobalGameLogic : MonoBehaviour
 				// The suffix makes the joystick hash differ from the paywall hash, so the two
 				// tests are bucketed independently.
 				string uid = AirConsole.instance.GetUID(-1) + "Joystick";
-				int hash = uid.GetHashCode();
+				int hash = StableHash(uid);
 				float abVal = Mathf.Abs(hash) / 2147483647f;
 
 				if (abVal < 0.5f)
