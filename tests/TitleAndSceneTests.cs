@@ -77,7 +77,8 @@ namespace Game.Tests
             RemoteSettings.HostSet("payWallPosition", 3);
             ToOverview("Ann");
             Assert.Equal(3, GlobalGameLogic.activePaywallVersion);
-            Assert.Contains(GlobalGameLogic.activeJoystickDistance, new[] { 0.5f, 1f });
+            // the screen `uid-0` lands in the same joystick group on every run
+            Assert.Equal(0.5f, GlobalGameLogic.activeJoystickDistance);
             Assert.Equal(GlobalGameLogic.activeJoystickDistance.ToString(), (string)State["joystickDistance"]);
             Assert.True(GlobalGameLogic.abTestLoggingEnabled);
 
