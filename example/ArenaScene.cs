@@ -20,7 +20,7 @@ public static class ArenaScene
         GameObject pickups = global::Build.Obj("Pickups");
         for (int i = 0; i < 3; i++)
         {
-            GameObject h = Pickup(pickups.transform, "HealthUp" + i, new Vector3(i * 20 - 20, 0.6f, 20), "HealthUp");
+            GameObject h = CombatParts.Pickup(pickups.transform, "HealthUp" + i, new Vector3(i * 20 - 20, 0.6f, 20), "HealthUp");
             global::Build.Add<Animator>(global::Build.Obj("Model", h.transform));
             global::Build.Add<Coin>(h);
         }
@@ -45,13 +45,6 @@ public static class ArenaScene
             p.textActive = Color.white;
             p.textInactive = Color.grey;
         });
-    }
-
-    static GameObject Pickup(Transform parent, string name, Vector3 position, string tag)
-    {
-        GameObject go = global::Build.Obj(name, parent, position, tag);
-        global::Build.Add<BoxCollider>(go, c => { c.size = new Vector3(2, 2, 2); c.isTrigger = true; });
-        return go;
     }
 
     static Text[] Texts(Transform parent, string name) =>

@@ -99,11 +99,18 @@ public static class CombatParts
         return element;
     }
 
+    /// <summary>A pickup's tagged trigger box.</summary>
+    public static GameObject Pickup(Transform parent, string name, Vector3 position, string tag)
+    {
+        GameObject go = Build.Obj(name, parent, position, tag);
+        Build.Add<BoxCollider>(go, c => { c.size = new Vector3(2, 2, 2); c.isTrigger = true; });
+        return go;
+    }
+
     /// <summary>A pickup with a model and an effect for each weapon; gives the given weapon, or a random one.</summary>
     public static WeaponPickup WeaponPickup(Transform parent, Vector3 position, int weaponInt, bool random = false)
     {
-        GameObject go = Build.Obj("WeaponPickup", parent, position, "WeaponPickup");
-        Build.Add<BoxCollider>(go, c => { c.size = new Vector3(2, 2, 2); c.isTrigger = true; });
+        GameObject go = Pickup(parent, "WeaponPickup", position, "WeaponPickup");
         return Build.Add<WeaponPickup>(go, p =>
         {
             p.weaponInt = weaponInt;

@@ -205,14 +205,11 @@ namespace Game.Tests
         }
     
 
-        /// <summary>The arena's part: PvPLogic with its panels, start points, friendly fire, one
+        /// <summary>The arena's part: PvPLogic with its panels, start points, one
         /// pickup of each kind for its spawn loops, and a howitzer pickup the test puts down.</summary>
         static GameObject Arena()
         {
             GameLogic logic = Find<GameLogic>();
-            Vehicle v = logic.playerPrefab.GetComponentInChildren<Vehicle>(true);
-            v.allowFriendlyFire = true;
-            v.weaponPickupParticles = Enumerable.Range(0, 4).Select(i => Build.Obj("WeaponParticles" + i, v.transform).AddComponent<ParticleSystem>()).ToArray();
             logic.sfx.levelTriggerCountdown = new AudioClip[4];
             Level.StartPositions(null, "StartPositions", new Vector3(0, 0.6f, -30));
             Build.Add<Coin>(Pickup("HealthUp", new Vector3(50, 0.6f, 50)));
