@@ -49,7 +49,7 @@ public static class CombatParts
         {
             e.type = type;
             e.navAgent = go.AddComponent<NavMeshAgent>();
-            e.navAgent.stoppingDistance = 3;
+            e.navAgent.stoppingDistance = 1.5f;
             e.anim = go.AddComponent<Animator>();
             e.exitPoint = Build.Obj("ExitPoint", go.transform, new Vector3(0, 0.8f, 0.9f)).transform;
             e.deadColliders = corpses;

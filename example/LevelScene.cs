@@ -33,7 +33,7 @@ public static class LevelScene
         PuzzleParts.RespawnSwitch(new Vector3(90, 0, -20), gl);
         PuzzleParts.SpikeTrap(new Vector3(40, 0, -60), trapTimeMode.RHYTHM, 0.5f);
         PuzzleParts.Booster(new Vector3(65, 0, -60), 90);
-        PuzzleParts.Crystal<Destructible>(new Vector3(90, 1.5f, -60), 1);
+        PuzzleParts.Crystal<Destructible>(new Vector3(90, 1, -60), 1);
     }
 
     /// <summary>A flat floor on the ground layer whose top is at the given position's height.</summary>

@@ -150,7 +150,7 @@ public static class Templates
         GameObject ship = Template("DropShip");
         GameObject body = Build.Obj("Body", ship.transform);
         body.AddComponent<Animator>();
-        body.AddComponent<AudioSource>();
+        body.AddComponent<AudioSource>().clip = new AudioClip { name = "DropShipSound" };
         return ship;
     }
 }

@@ -18,7 +18,7 @@ public static class TitleScenes
         Build.Child<Image>(fade.transform, "WhiteScreen");
         Build.Add<SceneController>(Build.Obj("SceneController"), s => s.whiteScreenCanvas = Build.Add<Canvas>(fade));
         GameObject menuMusic = Build.Obj("MenuMusicController");
-        menuMusic.AddComponent<AudioSource>();
+        menuMusic.AddComponent<AudioSource>().clip = new AudioClip { name = "MenuMusic" };
         Build.Add<MenuMusicController>(menuMusic);
     }
 
@@ -29,6 +29,7 @@ public static class TitleScenes
         {
             w.playDir = intro.AddComponent<PlayableDirector>();
             w.audioSrc = intro.AddComponent<AudioSource>();
+            w.audioSrc.clip = new AudioClip { name = "IntroSound" };
         });
     }
 }

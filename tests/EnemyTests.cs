@@ -177,10 +177,10 @@ namespace Game.Tests
             Assert.True(EngineHost.RunUntil(() => enemies.All(e => e.state == enemyState.SEARCHING), 6));
             Assert.Empty(gl.aggroEnemies);
             Assert.True(EngineHost.RunUntil(() => enemies.All(e => e.state == enemyState.IDLE), 6));
-            // back to the post, within the agent's stopping distance
+            // back home (within about 1.7 units of the post): each stops, and its run and walk sound end
             System.Func<float> farthest = () => enemies.Select((e, i) => (e.transform.position - posts[i]).magnitude).Max();
             Assert.True(farthest() > 5);
-            Assert.True(EngineHost.RunUntil(() => farthest() < 3.1f, 15));
+            Assert.True(EngineHost.RunUntil(() => farthest() < 1.7f && enemies.All(e => !e.anim.GetBool("Run") && !e.walkAudioSource.isPlaying), 15));
             Assert.Equal(0, Debug.exceptionCount);
         }
 

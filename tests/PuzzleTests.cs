@@ -70,7 +70,7 @@ namespace Game.Tests
                 PuzzleParts.Switch(door, new Vector3(22, 1, 0));
                 timed = PuzzleParts.SimpleDoor(new Vector3(40, 0, 0), true);
                 PuzzleParts.Switch(timed, new Vector3(-38, 1, 0));
-                crystal = PuzzleParts.Crystal<Destructible>(new Vector3(-10, 1.5f, -8), 2);
+                crystal = PuzzleParts.Crystal<Destructible>(new Vector3(-10, 1, -8), 2);
                 bridge = PuzzleParts.Bridge(new Vector3(-8, 0, 30));
                 PuzzleParts.MultiTrigger(bridge, new Vector3(0, 0, -18), new Vector3(12, 2, 6));
                 Int_LaserBarrier laser = PuzzleParts.LaserBarrier(new Vector3(-8, 0, 12.5f), 20, 0.2f);
