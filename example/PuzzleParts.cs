@@ -110,7 +110,7 @@ public static class PuzzleParts
             Trigger(p.platform, "RideTrigger", "MovingPlatformTrigger", new Vector3(6, 2, 6), new Vector3(0, 1, 0));
             p.speed = 0.1f;
             p.pauseAtEnd = 1;
-            p.relevantAxisMovement = movementAxis.X;
+            p.relevantAxisMovement = movementAxis.Z;
             p.relevantAxisMinMax = movementAxis.Z;
         });
 

@@ -350,6 +350,12 @@ public class AirConsoleInputAssembly : MonoBehaviour
     void OnDisconnect(int deviceId)
     {
         Debug.Log("Device " + deviceId + " disconnected");
+        // A spare holds no slot: it only leaves the spare list and view, and nobody takes its place.
+        if (GlobalGameLogic.spareDevices.Remove(deviceId))
+        {
+            AirConsole.instance.SetCustomDeviceState(GameStateManager.SetSpecialViewForPlayer(AirConsole.instance.GetCustomDeviceState(0), "sparePlayers", deviceId, "false"));
+            return;
+        }
 
         assemblyController.DeviceLeft(deviceId);
         deviceIdsPerPlayer.Remove(deviceId);

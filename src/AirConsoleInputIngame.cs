@@ -272,6 +272,8 @@ public class AirConsoleInputIngame : MonoBehaviour
 		{
 			gameLogic.UpdatePlayerLeftText(GlobalGameLogic.nicknamesByDeviceId[deviceId]);
 			recentlyLeftDevices.Remove(deviceId);
+			if (!deviceIdsPerPlayer.Contains(deviceId))
+				deviceIdsPerPlayer.Insert(Mathf.Min(gameLogic.playerVehiclesByDeviceId[deviceId].playerIndex, deviceIdsPerPlayer.Count), deviceId);
 			// The game unpauses only once nobody else is still awaited. Otherwise it stays paused
 			// on the waiting screen.
 			if (gameLogic.waitingForThesePlayersToRejoin.Count == 0)
@@ -338,12 +340,15 @@ public class AirConsoleInputIngame : MonoBehaviour
 		// The slot is freed in every scene, so the remaining players shift down one index each.
 		if (deviceIdsPerPlayer.Contains(deviceId))
 			deviceIdsPerPlayer.Remove(deviceId);
+		// A departed spare leaves the spare list and view, so it is never promoted later.
+		if (GlobalGameLogic.spareDevices.Remove(deviceId))
+			AirConsole.instance.SetCustomDeviceState(GameStateManager.SetSpecialViewForPlayer(AirConsole.instance.GetCustomDeviceState(), "sparePlayers", deviceId, "false"));
 		if (activeSceneName == "LevelOverview")
 		{
 			gameLogic.DespawnPlayer(deviceId);
-			// In LevelOverview the oldest spare device takes the freed slot. Index 0 is read for
-			// the join and the overlay before RemoveAt(0) drops it.
-			if (GlobalGameLogic.spareDevices.Count > 0)
+			// In LevelOverview the oldest spare device takes a freed slot; a spare leaving frees
+			// none. Index 0 is read for the join and the overlay before RemoveAt(0) drops it.
+			if (GlobalGameLogic.spareDevices.Count > 0 && deviceIdsPerPlayer.Count < GlobalGameLogic.maxPlayers)
 			{
 				deviceIdsPerPlayer.Add(GlobalGameLogic.spareDevices[0]);
 

@@ -90,6 +90,7 @@ public class DropShipController : MonoBehaviour
 
 		audioSrc.PlayOneShot(gl.sfx.dropShipLeave);
 		dropShipInstance.transform.GetChild(0).GetComponent<Animator>().SetBool("DropPlayers", false);
+		dropShipPool.Add(dropShipInstance);
 	}
 
 	public IEnumerator SpawnPlayers(bool isLevelOverview)
@@ -133,6 +134,7 @@ public class DropShipController : MonoBehaviour
 		gl.StartLevelTimer();
 
 		dropShipInstance.transform.GetChild(0).GetComponent<Animator>().SetBool("DropPlayers", false);
+		dropShipPool.Add(dropShipInstance);
 		// All indicator images are hidden once spawning ends.
 		var indicators =	gl.indicatorCanvas.GetComponentsInChildren<UnityEngine.UI.Image>();
 		for (int i = 0; i < indicators.Length; i++)

@@ -56,7 +56,7 @@ public class EndController : MonoBehaviour
         {
             Debug.LogWarning("plugin not ready. Are you sure you wanted to start from end screen?");
         }
-        backGroundUI.sprite = infoBGsPerPlayerCount[playerDevices.Count - 1];
+        backGroundUI.sprite = infoBGsPerPlayerCount[Mathf.Max(playerDevices.Count - 1, 0)];
         TimeSpan t = TimeSpan.FromSeconds(GlobalGameLogic.instance.latestLevelTime);
 
         // Shown as minutes:seconds:hundredths; hours are dropped. Example: 83.456 s becomes

@@ -301,9 +301,8 @@ public class Enemy : A_Weapon
 					{
 						UpdatePlayersInRangeList();
 
-						// Only the first player whose ray hits anything decides the result,
-						// because of the break below. Chasing the main target happens only when
-						// that first hit is the last player in the list.
+						// The first player in clear view is attacked. Chasing the main target
+						// happens only when the ray to the last player in the list is blocked.
 						for (int i = 0; i < playersInRange.Count; i++)
 						{
 							attackDirection = playersInRange[i].enemyAimTarget.position - exitPoint.position;
@@ -315,18 +314,17 @@ public class Enemy : A_Weapon
 								{
 									SwitchState(enemyState.ATTACKING);
 									StartCoroutine(PlayAttackSoundAfterDelay());
+									break;
 								}
 								else
 								{
-									// A blocked ray on an earlier player still breaks out of the
-									// loop, so in that case no new destination is set this step.
+									// A blocked ray on an earlier player moves on to the next one.
 									if (i == playersInRange.Count - 1)
 									{
 										//go after target
 										navAgent.SetDestination(target.transform.position);
 									}
 								}
-								break;
 							}
 						}
 					}

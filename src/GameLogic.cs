@@ -280,9 +280,10 @@ public class GameLogic : MonoBehaviour {
 		} else {
 			playerVehiclesByDeviceId.Add(deviceId, newPlayerVehicle);
 		}
-		// The index is the list position at join time. DespawnPlayer removes from the list without
-		// renumbering the others.
-		newPlayerVehicle.playerIndex = playerVehicles.IndexOf(newPlayerVehicle);
+		// The index is the lowest one no other vehicle holds, as DespawnPlayer removes from the
+		// list without renumbering the others.
+		newPlayerVehicle.playerIndex = 0;
+		while (playerVehicles.Exists(v => v != newPlayerVehicle && v.playerIndex == newPlayerVehicle.playerIndex)) newPlayerVehicle.playerIndex++;
 
 		if (currentLevelName == "LevelOverview") {
 			newPlayerVehicle.allowDamage = false;

@@ -10,7 +10,7 @@ public class GameStateManager : MonoBehaviour
 {
     /// <summary>
     /// Seeds every top-level section as an empty object so later lookups like gs["coins"][id] find
-    /// a container; "players" is not seeded, so UpdatePlayerData needs a state that already has it.
+    /// a container.
     /// </summary>
     public static JToken InitializeGameState()
     {
@@ -23,7 +23,8 @@ public class GameStateManager : MonoBehaviour
             {"currentlyUpgrading",new JObject() },
             {"cooldowns",new JObject() },
             {"playerhealth",new JObject() },
-            {"joystickDistance",new JObject() }
+            {"joystickDistance",new JObject() },
+            {"players",new JObject() }
         };
 
         return state;

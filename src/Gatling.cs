@@ -170,9 +170,12 @@ public class Gatling : A_Weapon
         // away.
         firing = false;
         canShoot = true;
+        gatlingAudioSrc.Stop();
         hullsParticles.Stop();
         flashParticles.Stop();
         linesParticles.Stop();
+
+        vehicle.anim.SetBool("ShootGatling", false);
     }
 
     public override void PlayerRespawned()

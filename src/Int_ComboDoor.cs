@@ -78,7 +78,7 @@ public class Int_ComboDoor : A_InteractiveElement
 
 		while (raycastAgain)
 		{
-			if (Physics.SphereCast(leftWing.position, 1, (rightWing.position - leftWing.position), out hit))
+			if (Physics.SphereCast(leftWing.position, 1, (rightWing.position - leftWing.position), out hit, Vector3.Distance(leftWing.position, rightWing.position)))
 			{
 				if (hit.transform.tag == "Player")
 				{

@@ -67,13 +67,13 @@ public class Int_MovingPlatform : A_InteractiveElement {
 		switch (relevantAxisMovement)
 		{
 			case movementAxis.X:
-				movementVector = new Vector3(0f, 0f, speed);
+				movementVector = new Vector3(speed, 0f, 0f);
 				break;
 			case movementAxis.Y:
 				movementVector = new Vector3(0f, speed, 0f);
 				break;
 			case movementAxis.Z:
-				movementVector = new Vector3(speed, 0f, 0f);
+				movementVector = new Vector3(0f, 0f, speed);
 				break;
 		}
     }

@@ -55,6 +55,7 @@ public class LevelSelectionTrigger : A_InteractiveElement
     public int overwriteVALevelIndex;
 
     private bool allPlayersAreIn = true;
+    private Coroutine countdown;
 
     //counter ui
     public List<Vehicle> playersIn = new List<Vehicle>();
@@ -74,7 +75,8 @@ public class LevelSelectionTrigger : A_InteractiveElement
                 // Minutes:seconds:hundredths, so 75.345 s shows "01:15:34". Minutes is the 0 to 59
                 // part, so hours are not shown.
                 timeTM.text = string.Format("{0:00}:{1:00}:{2:00}", timer.Minutes, timer.Seconds, timer.Milliseconds / 10);
-                coinsTM.text = GameStateManager.GetCoinsCollectedForLevel(AirConsole.instance.GetCustomDeviceState(0), AirConsole.instance.GetControllerDeviceIds(), levelName) + "/" + GlobalGameLogic.totalCoinsPerLevel[levelName];
+                if (GlobalGameLogic.totalCoinsPerLevel.ContainsKey(levelName))
+                    coinsTM.text = GameStateManager.GetCoinsCollectedForLevel(AirConsole.instance.GetCustomDeviceState(0), AirConsole.instance.GetControllerDeviceIds(), levelName) + "/" + GlobalGameLogic.totalCoinsPerLevel[levelName];
             }
             else
             {
@@ -167,7 +169,9 @@ public class LevelSelectionTrigger : A_InteractiveElement
                     if (countdownTM != null)
                     {
                         allPlayersAreIn = true;
-                        StartCoroutine(Countdown());
+                        // A countdown from before a leave and re-entry is replaced, not run twice.
+                        if (countdown != null) StopCoroutine(countdown);
+                        countdown = StartCoroutine(Countdown());
                     }
                     else
                     {

@@ -88,7 +88,7 @@ public class MainCamera : MonoBehaviour
     }
 
     /// <summary>
-    /// Draws the bounds from the most recent multi-vehicle FindCenterPoint call.
+    /// Draws the bounds from the most recent FindCenterPoint call with a vehicle.
     /// </summary>
     void OnDrawGizmos()
     {
@@ -102,8 +102,9 @@ public class MainCamera : MonoBehaviour
     }
 
     /// <summary>
-    /// Empty list gives startPos. One vehicle gives its position. Otherwise the center of bounds
-    /// that start at the first vehicle with its renderer size and grow to every non-dead vehicle.
+    /// Empty list gives startPos. One vehicle gives its position, with bounds of its renderer size.
+    /// Otherwise the center of bounds that start at the first vehicle with its renderer size and
+    /// grow to every non-dead vehicle.
     /// </summary>
     Vector3 FindCenterPoint(List<Vehicle> vehicles)
     {
@@ -112,6 +113,7 @@ public class MainCamera : MonoBehaviour
             // if only one player is alive - follow him
             if (vehicles.Count == 1)
             {
+                currentBounds = new Bounds(vehicles[0].transform.position, vehicles[0].rendererForBounds.bounds.size);
                 return vehicles[0].transform.position;
             }
 

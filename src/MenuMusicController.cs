@@ -102,7 +102,7 @@ public class MenuMusicController : MonoBehaviour
             if (!menuMusicAudioSrc.isPlaying) { menuMusicAudioSrc.Play(); }
 
             while (currentVol < maxVol) {
-                currentVol += fadeStep;
+                currentVol = Mathf.Min(currentVol + fadeStep, maxVol);
                 menuMixerGroup.audioMixer.SetFloat("menuVolume", currentVol);
 
                 yield return wff;

@@ -120,9 +120,11 @@ public class Missile : MonoBehaviour {
                         // direct hit already applied damage and the blast effect.
                         if (hitVeh != hit.transform.parent) {
                             // The blast push applies to any nearby vehicle, even when friendly
-                            // fire is off.
+                            // fire is off; then the vehicle is recorded here, otherwise by the
+                            // damage branch below.
                             if (hit.tag == "Player" && !hitVehicles.Contains(hit.transform.parent)) {
                                 hit.transform.parent.GetComponent<Vehicle>().HitByHowitzerExplosion(transform.position, rb.velocity.magnitude);
+                                if (!spawnedFrom.vehicle.allowFriendlyFire) hitVehicles.Add(hit.transform.parent);
                             }
 
 

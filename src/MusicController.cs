@@ -155,7 +155,7 @@ public class MusicController : MonoBehaviour
     void Update()
     {
         //calm layer
-        if (currentCalmVolume < (calmTargetVolume + fadeStep))
+        if (currentCalmVolume < (calmTargetVolume - fadeStep))
         {
             //if we're below minVol, we want to get up to minVol quicker anyways
             if(currentCalmVolume < minVolume)
@@ -179,7 +179,7 @@ public class MusicController : MonoBehaviour
         }
 
         //combat layer
-        if (currentCombatVolume < (combatTargetVolume + fadeStepBig))
+        if (currentCombatVolume < (combatTargetVolume + fadeStep))
         {
             //if we're below minVol, we want to get up to minVol quicker anyways
             if (currentCombatVolume < minVolume)

@@ -18,6 +18,8 @@ public class PersistentDataHandler : MonoBehaviour {
     /// it, and OnPersistentDataLoaded removes every uid it has handled.
     /// </summary>
     private List<string> uidsMissingPersData = new List<string>();
+    // True while a retry chain runs, so a response does not start a second one.
+    private bool checkingForMissingData;
 
     public static PersistentDataHandler instance {
         get { 
@@ -113,8 +115,8 @@ public class PersistentDataHandler : MonoBehaviour {
 
             for (int i = 0; i < uids.Count; i++)
             {
-                // A uid absent from the response keeps its in-memory defaults but is still removed
-                // from the missing list below.
+                // A uid absent from the response keeps its in-memory defaults and stays in the
+                // missing list below.
                 if (data[uids[i]] != null)
                 {
                     //if we receive null, it means that we have no prior data - we want to leave the state like it is then (since we set it up with default values in GSM.HandleStartingVehicleForDevice()
@@ -154,11 +156,10 @@ public class PersistentDataHandler : MonoBehaviour {
                     AirConsole.instance.SetCustomDeviceState(GameStateManager.UpdateLevelDataOnPersLoaded(AirConsole.instance.GetCustomDeviceState(0), devices[i], levelData));
                 }
 
-                //either way, the the persistent data is loaded for this uid and we will not need to ask for it later again
-                if (uidsMissingPersData.Contains(uids[i])) 
+                //once the response holds this uid, its persistent data is loaded and we will not need to ask for it later again
+                if (data[uids[i]] != null && uidsMissingPersData.Contains(uids[i])) 
                 { 
-                    // Removal happens whether or not data was found, so a uid is retried only
-                    // while it stays absent from every response that has values.
+                    // A uid is retried while it stays absent from every response that has values.
                     uidsMissingPersData.Remove(uids[i]) ;
                 }
             }
@@ -190,16 +191,17 @@ public class PersistentDataHandler : MonoBehaviour {
         }
 
         //check if all devices have data now
-        StartCoroutine(CheckForMissingPersistentData());
+        if (!checkingForMissingData) StartCoroutine(CheckForMissingPersistentData());
     }
 
     /// <summary>
-    /// This re-requests every 3 seconds while any uid is pending. Each call to
-    /// OnPersistentDataLoaded starts another chain, so several loops can run at the same time.
+    /// This re-requests every 3 seconds while any uid is pending. OnPersistentDataLoaded starts a
+    /// chain only when none runs, so one loop runs at a time.
     /// </summary>
     private IEnumerator CheckForMissingPersistentData()
     {
-        if(uidsMissingPersData.Count > 0)
+        checkingForMissingData = uidsMissingPersData.Count > 0;
+        if(checkingForMissingData)
         {
             AirConsole.instance.RequestPersistentData(uidsMissingPersData);
             yield return new WaitForSeconds(3);

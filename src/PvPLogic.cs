@@ -460,5 +460,6 @@ public class PvPLogic : MonoBehaviour {
         var www = new WWW(url);
         yield return www;
         playerUIBoxes[index].profilePic.sprite = Sprite.Create(www.texture, new Rect(0f, 0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+        www.Dispose();
     }
 }

@@ -41,7 +41,8 @@ public class Switch : A_Activator
 		isActivated = false;
 		intScript.ActivatorWasUnTriggered(this);
 
-		lightUpOnComplete.materials = offMats;
+		if (lightUpOnComplete != null)
+			lightUpOnComplete.materials = offMats;
 
 		if (isRespawnSwitch)
 		{

@@ -381,15 +381,16 @@ public class Tower : A_Weapon
         anim.SetBool("Shoot", true);
         StartCoroutine(ResetAni("Shoot", 0.3f,false));
         audioSrc.PlayOneShot(gl.sfx.towerFire);
-        // Missiles are reused from missileInstances when one is available. Power and collision
-        // ignoring are set only when a missile is first instantiated, so reused ones keep those
-        // settings.
+        // Missiles are reused from missileInstances when one is available. Power is set only when
+        // a missile is first instantiated, so reused ones keep it. Collision ignoring is lost on
+        // deactivation, so a reused one gets it again.
         if (missileInstances.Count > 0)
         {
             newMissileInstance = missileInstances[0];
             newMissileInstance.transform.position = cannonExitPoint.position;
             newMissileInstance.transform.rotation = Quaternion.identity;
             newMissileInstance.gameObject.SetActive(true);
+            Physics.IgnoreCollision(newMissileInstance.GetComponent<Collider>(), towerCollider);
             missileInstances.Remove(newMissileInstance);
         }
         else

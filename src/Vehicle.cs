@@ -422,11 +422,10 @@ public class Vehicle : MonoBehaviour
             audioSource.PlayOneShot(gl.sfx.pickUpCoin);
             trigger.gameObject.SetActive(false);
             int coinVal;
-            // The coin value index is the single character right after the first three of the tag,
-            // so a tag like "Coin2" gives 2. If parsing fails, coinVal stays 0 and the coin counts
-            // as the first value and particle slot. The tag must be at least four characters or
-            // Substring throws.
-            int.TryParse(trigger.tag.Substring(3, 1), out coinVal);
+            // The coin value index is what follows "Coin" in the tag, so a tag like "Coin2" gives
+            // 2. If parsing fails, as for a plain "Coin", coinVal stays 0 and the coin counts as
+            // the first value and particle slot.
+            int.TryParse(trigger.tag.Substring(4), out coinVal);
             // coinVal indexes both valuePerCoin and coinPickupParticles, so both arrays need an
             // entry for every digit used in coin tags.
             coinsCollectedInLevel += valuePerCoin[coinVal];

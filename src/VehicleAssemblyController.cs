@@ -195,12 +195,15 @@ public class VehicleAssemblyController : MonoBehaviour
         if (doneDevices.Contains(deviceId))
         {
 			doneDevices.Remove(deviceId);
+        }
 
-            // The ready check uses acI.deviceIdsPerPlayer as it stands at this call.
-            if (doneDevices.Count == acI.deviceIdsPerPlayer.Count)
-            {
-                SceneController.instance.LoadSceneWithDelay("LevelOverview", true, false, true);
-            }
+        // acI.deviceIdsPerPlayer still holds the leaving device at this call, so the ready check
+        // counts one player fewer.
+        if (doneDevices.Count > 0 && doneDevices.Count == acI.deviceIdsPerPlayer.Count - 1)
+        {
+            acI.SaveAllChangedData();
+
+            SceneController.instance.LoadSceneWithDelay("LevelOverview", true, false, true);
         }
     }
 }

@@ -99,6 +99,23 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void MeleeEnemyHitsThePlayerInViewPastOneBehindCover()
+        {
+            ToLevel(new[] { "Ann", "Bo" });
+            Enemy[] enemies = Object.FindObjectsOfType<Enemy>();
+            foreach (Enemy other in enemies.Skip(1)) other.gameObject.SetActive(false);
+            Transform e = enemies[0].transform;
+            Vehicle ann = gl.playerVehicles[0], bo = gl.playerVehicles[1];
+            ann.transform.position = e.position + e.forward * 3 + e.right * 2.5f + Vector3.up * 0.6f;
+            bo.transform.position = e.position + e.forward * 3 - e.right * 2.5f + Vector3.up * 0.6f;
+            GameObject wall = Build.Obj("Wall", null, e.position + e.forward * 2 + e.right * 1.5f + Vector3.up);
+            Build.Add<BoxCollider>(wall, c => c.size = new Vector3(0.5f, 3, 0.5f));
+            Assert.True(EngineHost.RunUntil(() => bo.hp < 100, 3));
+            Assert.Equal(100, ann.hp);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
         public void TowerAimsFiresAndDropsItsCoin()
         {
             ToLevel(new[] { "Ann" });

@@ -190,7 +190,8 @@ namespace Game.Tests
         [Fact]
         public void ReadyToggledOffHoldsTheOthers()
         {
-            ToGarage("Ann", "Bo");
+            ToGarage("Ann", "Bo", "Cy");
+            Say(2, "{\"action\":\"armor-right\"}");
             Say(1, "{\"action\":\"done\"}");
             Wait(0.5f);
             Assert.Equal(0.5f, Box(1).hpImage.canvasRenderer.GetAlpha(), 2);
@@ -203,15 +204,26 @@ namespace Game.Tests
             Assert.Equal(new[] { 2 }, Va.doneDevices);
 
             Say(1, "{\"action\":\"done\"}");
+            Wait(1);
+            Assert.Equal("VehicleAssembly", Scene);
+            // the one who is not ready leaves: the others go on, with Bo's change saved
+            platform.HostDisconnect(3);
             Wait(5);
             Assert.Equal("LevelOverview", Scene);
+            Assert.Equal(1, (int)Stored(2)[platform.GetUID(2)]["vehicleData"]["selectedArmor"]);
             Assert.Equal(0, Debug.exceptionCount);
         }
 
         [Fact]
         public void SparesFillLeftSlotsOnceThenANewPhoneTakesTheFreeOne()
         {
-            ToGarage("Ann", "Bo", "Cy", "Di", "Ed", "Fay", "Gus", "Hal");
+            ToGarage("Ann", "Bo", "Cy", "Di", "Ed", "Fay", "Gus", "Hal", "Ivy");
+            // a spare leaving frees no slot and takes nobody's
+            platform.HostDisconnect(9);
+            Wait(0.5f);
+            Assert.Equal(new[] { 7, 8 }, GlobalGameLogic.spareDevices);
+            Assert.Equal(6, Va.vehicleConfigs.Count(c => c != null));
+            Assert.NotNull(Tank(1));
             int[] slots = { Va.positionIndexByDeviceId[6], Va.positionIndexByDeviceId[5], Va.positionIndexByDeviceId[4] };
             platform.HostDisconnect(6);
             platform.HostDisconnect(5);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -64,10 +65,34 @@ namespace Game.Tests
             Assert.False(SceneController.instance.SceneIsLoading);
 
             Drive(2, 90, () => pad.playersIn.Count == 2);
+            // out and back in within one step: the countdown starts over and runs once
+            Assert.True(EngineHost.RunUntil(() => pad.countdownTM.text == "2", 1));
+            pad.PlayerLeaves(Tank(2));
+            Wait(0.2f);
+            pad.PlayerEntersTrigger(Tank(2));
+            Assert.Equal("3", pad.countdownTM.text);
+            Wait(1.5f);
+            Assert.False(SceneController.instance.SceneIsLoading);
             Assert.True(EngineHost.RunUntil(() => SceneController.instance.SceneIsLoading, 3));
             Assert.True(EngineHost.RunUntil(() => Build.mixer.GetFloat("masterVolume", out float v) && v == -80, 3));
             Assert.True(EngineHost.RunUntil(() => Scene == "_TestLevel", 2));
             Assert.Equal(0, GlobalGameLogic.latestLevelIndexLoaded);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void OnlyAPlayerLeavingLetsASpareIn()
+        {
+            ToOverview("Ann", "Bo", "Cy", "Di", "Ed", "Fay", "Gus", "Hal");
+            GameLogic gl = Find<GameLogic>();
+            platform.HostDisconnect(8);
+            Wait(2);
+            Assert.Equal(6, gl.playerVehicles.Count);
+            Assert.Equal(new[] { 7 }, GlobalGameLogic.spareDevices);
+            platform.HostDisconnect(6);
+            Wait(2);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 7 }, gl.playerVehiclesByDeviceId.Keys.OrderBy(d => d));
+            Assert.Empty(GlobalGameLogic.spareDevices);
             Assert.Equal(0, Debug.exceptionCount);
         }
 

@@ -65,6 +65,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PlayerDataGoesIntoAFreshState()
+        {
+            JToken gs = GameStateManager.UpdatePlayerData(null, 1, "nickname", "Ann");
+            gs = GameStateManager.UpdatePlayerData(gs, 1, "nickname", "Bo");
+            Assert.Equal("Bo", (string)gs["players"]["1"]["nickname"]);
+        }
+
+        [Fact]
         public void VehicleValidationFillsOnlyMissingFieldsWithFreeColours()
         {
             JObject kept = AirConsoleInputAssembly.ValidateVehicleData(JObject.Parse("{\"selectedEngine\":2,\"selectedColor\":4,\"colorUnlocked\":[true],\"weaponLevels\":{\"laserLevel\":3}}"));
@@ -91,10 +99,14 @@ namespace Game.Tests
         public void DataThatDidNotComeIsAskedForAgain()
         {
             SeedAnn();
+            int answers = 0;
+            platform.onPersistentDataLoaded += d => answers++;
             platform.HostHoldPersistentData(true);
             platform.HostConnect(1, "Ann", "ann");
-            Wait(2);
+            Wait(12);
             Assert.NotEqual(17, (int?)State?["coins"]?["1"] ?? 0);
+            // one request every 3 seconds, not a chain more with every empty answer
+            Assert.InRange(answers, 3, 7);
             platform.HostHoldPersistentData(false);
             Wait(3);
             Assert.Equal(17, (int)State["coins"]["1"]);

@@ -192,6 +192,65 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HowitzerBlastWithoutFriendlyFirePushesATankOnce()
+        {
+            Play(start =>
+            {
+                Tower(new Vector3(0, 0, 12));
+                start.playerSpawnPositions[1].localPosition = new Vector3(-4, 0.6f, 11);
+                start.playerSpawnPositions[2].localPosition = new Vector3(4, 0.6f, 11);
+            }, howitzer, cannon, cannon);
+            Tank(1).allowFriendlyFire = false;
+            // Bo's tank has a second collider; Cy's, as far from the blast, has one
+            GameObject turret = Build.Obj("Turret", Tank(2).transform, Vector3.up, "Player");
+            Build.Add<BoxCollider>(turret, c => c.size = new Vector3(1, 0.5f, 1));
+            Say(1, "{\"action\":\"fire\"}");
+            Wait(0.5f);
+            Say(1, "{\"action\":\"fire-up\"}");
+            float bo = 0, cy = 0;
+            for (int i = 0; i < 50; i++)
+            {
+                EngineHost.Frame();
+                bo = Mathf.Max(bo, Tank(2).rb.velocity.magnitude);
+                cy = Mathf.Max(cy, Tank(3).rb.velocity.magnitude);
+            }
+            Assert.True(cy > 0.2f, "Cy's speed " + cy);
+            Assert.InRange(bo / cy, 0.8f, 1.25f);
+            Assert.Equal(100, Tank(2).hp);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void GatlingFallsSilentWhenItsTankDies()
+        {
+            Play(null, gatling, cannon);
+            AudioSource loop = Tank(1).weapon.GetComponent<AudioSource>();
+            Say(1, "{\"action\":\"fire\"}");
+            Wait(2);
+            Assert.True(loop.isPlaying && Tank(1).anim.GetBool("ShootGatling"));
+            Say(1, "{\"action\":\"self-destruct\"}");
+            Wait(0.5f);
+            Assert.True(Tank(1).dead);
+            Assert.False(loop.isPlaying);
+            Assert.False(Tank(1).anim.GetBool("ShootGatling"));
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
+        public void CoinTagNamesItsValue()
+        {
+            Play(_ => LevelScene.Coin(new Vector3(0, 0.6f, 5)).gameObject.tag = "Coin2", cannon);
+            Tank(1).valuePerCoin = new[] { 1, 1, 5 };
+            Tank(1).coinPickupParticles = Templates.Particles(Tank(1).transform, "CoinParticles", 3);
+            Say(1, "{\"action\":\"accelerate\"}");
+            Assert.True(EngineHost.RunUntil(() => Tank(1).coinsCollectedInLevel > 0, 5));
+            Say(1, "{\"action\":\"accelerate-up\"}");
+            Assert.Equal(5, Tank(1).coinsCollectedInLevel);
+            Assert.True(Tank(1).coinPickupParticles[2].isPlaying);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
         public void WeaponPickupSwapsTheTanksWeapon()
         {
             WeaponPickup pickup = null;

@@ -201,6 +201,7 @@ namespace UnityEngine
         public string url;
         public Texture2D texture = new Texture2D(1, 1);
         public WWW(string url) { this.url = url; }
+        public void Dispose() { }
     }
 }
 
