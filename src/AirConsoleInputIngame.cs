@@ -340,15 +340,19 @@ public class AirConsoleInputIngame : MonoBehaviour
 		// The slot is freed in every scene, so the remaining players shift down one index each.
 		if (deviceIdsPerPlayer.Contains(deviceId))
 			deviceIdsPerPlayer.Remove(deviceId);
-		// A departed spare leaves the spare list and view, so it is never promoted later.
+		// A spare holds no slot: it only leaves the spare list and view, so it is never promoted
+		// later, and nobody takes its place.
 		if (GlobalGameLogic.spareDevices.Remove(deviceId))
+		{
 			AirConsole.instance.SetCustomDeviceState(GameStateManager.SetSpecialViewForPlayer(AirConsole.instance.GetCustomDeviceState(), "sparePlayers", deviceId, "false"));
+			return;
+		}
 		if (activeSceneName == "LevelOverview")
 		{
 			gameLogic.DespawnPlayer(deviceId);
-			// In LevelOverview the oldest spare device takes a freed slot; a spare leaving frees
-			// none. Index 0 is read for the join and the overlay before RemoveAt(0) drops it.
-			if (GlobalGameLogic.spareDevices.Count > 0 && deviceIdsPerPlayer.Count < GlobalGameLogic.maxPlayers)
+			// In LevelOverview the oldest spare device takes the freed slot. Index 0 is read for
+			// the join and the overlay before RemoveAt(0) drops it.
+			if (GlobalGameLogic.spareDevices.Count > 0)
 			{
 				deviceIdsPerPlayer.Add(GlobalGameLogic.spareDevices[0]);
 

@@ -121,6 +121,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASpareLeavingTheArenaLeavesTheMatchAsItIs()
+        {
+            ToArena("Ann", "Bo", "Cy", "Di", "Ed", "Fay", "Gus");
+            Start("select-deathmatch");
+            platform.HostDisconnect(7);
+            Wait(1);
+            Assert.Equal(6, gl.playerVehicles.Count);
+            Assert.Empty(GlobalGameLogic.spareDevices);
+            Assert.Equal("Arena2", Scene);
+            Assert.Equal(0, Debug.exceptionCount);
+        }
+
+        [Fact]
         public void APhoneJoinsMidGameAndALeavingPlayerTakesTheirPanel()
         {
             ToArena("Ann", "Bo");
