@@ -110,15 +110,14 @@ public class MainCamera : MonoBehaviour
     {
         if (vehicles.Count > 0)
         {
+            // create bounds from renderer size
+            currentBounds = new Bounds(vehicles[0].transform.position, vehicles[0].rendererForBounds.bounds.size);
+
             // if only one player is alive - follow him
             if (vehicles.Count == 1)
             {
-                currentBounds = new Bounds(vehicles[0].transform.position, vehicles[0].rendererForBounds.bounds.size);
                 return vehicles[0].transform.position;
             }
-
-            // create bounds from renderer size
-            currentBounds = new Bounds(vehicles[0].transform.position, vehicles[0].rendererForBounds.bounds.size);
 
             // adapt bounds according to all entities
             for (int i = 0; i < vehicles.Count; i++)
