@@ -271,22 +271,14 @@ namespace Game.Tests
             GameLogic logic = Find<GameLogic>();
             logic.sfx.levelTriggerCountdown = new AudioClip[4];
             Level.StartPositions(null, "StartPositions", new Vector3(0, 0.6f, -30));
-            Build.Add<Coin>(Pickup("HealthUp", new Vector3(50, 0.6f, 50)));
-            Build.Add<WeaponPickup>(Pickup("WeaponPickup", new Vector3(-50, 0.6f, 50)), p => p.weaponModels = p.fxGameObjects = new GameObject[0]);
-            GameObject howitzerPickup = Pickup("WeaponPickup", Vector3.zero);
-            Build.Add<WeaponPickup>(howitzerPickup, p => { p.weaponInt = howitzer; p.weaponModels = p.fxGameObjects = new GameObject[0]; });
+            Build.Add<Coin>(CombatParts.Pickup(Tile(), "HealthUp", new Vector3(50, 0.6f, 50), "HealthUp"));
+            CombatParts.WeaponPickup(Tile(), new Vector3(-50, 0.6f, 50), cannon);
+            GameObject howitzerPickup = CombatParts.WeaponPickup(Tile(), Vector3.zero, howitzer).gameObject;
             howitzerPickup.SetActive(false);
             var boxes = Enumerable.Range(0, 6).Select(i => Build.Child<PvPIngameUIBox>(logic.transform, "PlayerUIBox" + i, default,
                 b => b.backgroundsByColorIndex = new Sprite[Templates.playerColors.Length])).ToArray();
             Build.Add<PvPLogic>(logic.gameObject, p => { p.gl = logic; p.playerUIBoxes = boxes; p.modeTextsLeft = p.modeTextsRight = new UnityEngine.UI.Text[0]; });
             return howitzerPickup;
-        }
-
-        static GameObject Pickup(string tag, Vector3 position)
-        {
-            GameObject go = Build.Obj(tag, Tile(), position, tag);
-            Build.Add<BoxCollider>(go, c => { c.size = new Vector3(2, 2, 2); c.isTrigger = true; });
-            return go;
         }
 
         [Fact]
