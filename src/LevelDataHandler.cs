@@ -27,7 +27,7 @@ public class LevelDataHandler : MonoBehaviour
                 {
                     Debug.Log("didn't find LevelDataHandler instance, making new one");
                     GameObject container = new GameObject("LevelDataHandler");
-                    _instance = container.AddComponent<LevelDataHandler>() as LevelDataHandler;
+                    _instance = container.AddComponent<LevelDataHandler>();
                 }
                 DontDestroyOnLoad(_instance.gameObject);
             }

@@ -265,19 +265,19 @@ public class Vehicle : MonoBehaviour
         if (delayActivation)
         {
             gameObject.SetActive(false);
-            ((Behaviour)lifebar).enabled = false;
-            ((Behaviour)lifebarBG).enabled = false;
-            ((Behaviour)cooldown).enabled = false;
-            ((Behaviour)tankOutline).enabled = false;
+            lifebar.enabled = false;
+            lifebarBG.enabled = false;
+            cooldown.enabled = false;
+            tankOutline.enabled = false;
             driver.centerOfMassDebugSphere.gameObject.SetActive(false);
             dead = true;
-            ((Behaviour)driver.arrowCircleSprite).enabled = false;
+            driver.arrowCircleSprite.enabled = false;
         }
 
         if(!allowDamage)
         {
-            ((Behaviour)lifebar).enabled = false;
-            ((Behaviour)lifebarBG).enabled = false;
+            lifebar.enabled = false;
+            lifebarBG.enabled = false;
         }
     }
 
@@ -353,18 +353,18 @@ public class Vehicle : MonoBehaviour
     {
         if (allowDamage)
         {
-            ((Behaviour)lifebar).enabled = true;
-            ((Behaviour)lifebarBG).enabled = true;
+            lifebar.enabled = true;
+            lifebarBG.enabled = true;
         }
         else
         {
-            ((Behaviour)lifebar).enabled = false;
-            ((Behaviour)lifebarBG).enabled = false;
+            lifebar.enabled = false;
+            lifebarBG.enabled = false;
         }
-        ((Behaviour)tankOutline).enabled = true;
-        ((Behaviour)driver.arrowCircleSprite).enabled = true;
+        tankOutline.enabled = true;
+        driver.arrowCircleSprite.enabled = true;
         dead = false;
-        ((Behaviour)cooldown).enabled = true;
+        cooldown.enabled = true;
         driver.centerOfMassDebugSphere.gameObject.SetActive(true);
     }
 
@@ -623,10 +623,10 @@ public class Vehicle : MonoBehaviour
                 dead = true;
                 driver.accelerating = false;
                 anim.SetBool("Die", true);
-                ((Behaviour)driver.arrowCircleSprite).enabled = false;
+                driver.arrowCircleSprite.enabled = false;
                 allowDamage = false;
-                ((Behaviour)cooldown).enabled = false;
-                ((Behaviour)tankOutline).enabled = false;
+                cooldown.enabled = false;
+                tankOutline.enabled = false;
                 weapon.PlayerDied();
                 // This detaches from a moving platform so the dead tank is no longer carried by
                 // it.
@@ -637,7 +637,7 @@ public class Vehicle : MonoBehaviour
                 // The stored handle lets Reactivate cancel the pending two-second hide if the
                 // player respawns before it fires.
                 deactivationCoroutine = StartCoroutine(Deactivate());
-                ((Behaviour)lifebarBG).enabled = false;
+                lifebarBG.enabled = false;
 
                 // Layer 15 is set on the first collider's object only; Reactivate sets it back to
                 // 9, so both numbers must change together.
@@ -737,10 +737,10 @@ public class Vehicle : MonoBehaviour
 
         Debug.Log("respawn over");
         rb.velocity = Vector3.zero;
-        ((Behaviour)driver.arrowCircleSprite).enabled = true;
-        ((Behaviour)cooldown).enabled = true;
+        driver.arrowCircleSprite.enabled = true;
+        cooldown.enabled = true;
         cooldown.fillAmount = 0;
-        ((Behaviour)tankOutline).enabled = true;
+        tankOutline.enabled = true;
         weapon.PlayerRespawned();
         // This re-registers the player as alive. The death path does not remove it here, so each
         // Reactivate must follow a death to avoid duplicate entries.
@@ -762,7 +762,7 @@ public class Vehicle : MonoBehaviour
         Debug.Log("reactivated player. Full hp is " + fullHP + ", set hp to " + hp);
         lifebar.fillAmount = 1;
         lifebar.color = lifebarFull;
-        ((Behaviour)lifebarBG).enabled = true;
+        lifebarBG.enabled = true;
         anim.SetBool("Die", false);
         anim.Play("Tank_Idle", 0);
     }
