@@ -290,8 +290,8 @@ public class AirConsoleInputAssembly : MonoBehaviour
 
         if (message["preview-upgrade"] != null)
         {
-            assemblyController.GetVehicleConfigForDeviceId(deviceId).ApplyVehicleData((JToken)message["preview-upgrade"]["previewData"]);
-            assemblyController.UpdateUIStats((JToken)message["preview-upgrade"]["previewData"], deviceId);
+            assemblyController.GetVehicleConfigForDeviceId(deviceId).ApplyVehicleData(message["preview-upgrade"]["previewData"]);
+            assemblyController.UpdateUIStats(message["preview-upgrade"]["previewData"], deviceId);
 
 
             AirConsole.instance.SetCustomDeviceState(GameStateManager.UpdateCurrentlyUpgradingData(AirConsole.instance.GetCustomDeviceState(0), deviceId, message["preview-upgrade"]));
