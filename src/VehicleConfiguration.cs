@@ -131,26 +131,25 @@ public class VehicleConfiguration : MonoBehaviour
     /// </summary>
     public void ApplyVehicleData(JToken playerData)
     {
-        JToken temp = playerData;
-        Debug.Log("applying vehicle data: " + temp);
+        Debug.Log("applying vehicle data: " + playerData);
 
-        int selectedWeapon = (int)temp["preferredWeapon"];
+        int selectedWeapon = (int)playerData["preferredWeapon"];
         int weaponLevel = 0;
-        int armorLevel = (int)temp["selectedArmor"];
-        int engineLevel = (int)temp["selectedEngine"];
+        int armorLevel = (int)playerData["selectedArmor"];
+        int engineLevel = (int)playerData["selectedEngine"];
         switch (selectedWeapon)
         {
             case 0:
-                weaponLevel = (int)temp["weaponLevels"]["cannonLevel"];
+                weaponLevel = (int)playerData["weaponLevels"]["cannonLevel"];
                 break;
             case 1:
-                weaponLevel = (int)temp["weaponLevels"]["gatlingLevel"];
+                weaponLevel = (int)playerData["weaponLevels"]["gatlingLevel"];
                 break;
             case 2:
-                weaponLevel = (int)temp["weaponLevels"]["howitzerLevel"];
+                weaponLevel = (int)playerData["weaponLevels"]["howitzerLevel"];
                 break;
             case 3:
-                weaponLevel = (int)temp["weaponLevels"]["laserLevel"];
+                weaponLevel = (int)playerData["weaponLevels"]["laserLevel"];
                 break;
         }
         // A stored level of -1 is shown with the level-0 model.
@@ -160,7 +159,7 @@ public class VehicleConfiguration : MonoBehaviour
         }
         // hideOthers is true, so only these parts get the color applied next.
         DisplayTankModels(selectedWeapon, weaponLevel, armorLevel, engineLevel, true);
-        ColorAllRenderers((int)temp["selectedColor"]);
+        ColorAllRenderers((int)playerData["selectedColor"]);
     }
 
     public void IsDone()

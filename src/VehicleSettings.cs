@@ -62,8 +62,7 @@ public class VehicleSettings : MonoBehaviour
 	/// </summary>
 	public static float GetMaxDriveForceMulti ()
 	{
-		float max =  highestDriveForceBase * lowestArmorPenalty * lowestWeaponPenalty;
-		return max;
+		return highestDriveForceBase * lowestArmorPenalty * lowestWeaponPenalty;
 	}
 
 	public static float GetMaxHitPoints()
@@ -288,11 +287,7 @@ public class VehicleSettings : MonoBehaviour
 
     public static float GetCooldown(JToken vehicleStats, JToken vehicleData)
 	{
-		float cd;
-
-		cd = GetWeaponCooldown (vehicleStats, vehicleData);
-
-		return cd;
+		return GetWeaponCooldown (vehicleStats, vehicleData);
 	}
 
 	/// <summary>
