@@ -146,11 +146,11 @@ public class GameLogic : MonoBehaviour {
 	public void ShowAndHideCoins(bool[] data) {
 		//2.show collected coins and put into found dictionary (with "already found")
 
-		string data2 = string.Empty;
+		string dataLog = string.Empty;
 		for (int i = 0; i < data.Length; i++) {
-			data2 += data[i] + "\n";
+			dataLog += data[i] + "\n";
 		}
-		Debug.Log("ShowAndHideCoins from bool[]: \n " + data2);
+		Debug.Log("ShowAndHideCoins from bool[]: \n " + dataLog);
 
 		// A mismatch is only logged, and the method carries on with the builder's coins.
 		if (lb.allCoinsInLevel.Length != GlobalGameLogic.totalCoinsPerLevel[currentLevelName]) {

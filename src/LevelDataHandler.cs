@@ -57,21 +57,21 @@ public class LevelDataHandler : MonoBehaviour
         for (int playerIndex = 0; playerIndex < playerDeviceIds.Count; playerIndex++)
         {
             // The shared game state lives in the custom device state of device 0 (the screen).
-            JToken gameState = GameStateManager.GetLevelData(AirConsole.instance.GetCustomDeviceState(0), playerDeviceIds[playerIndex]);
-            Debug.Log("HandleLevelData for device " + playerDeviceIds[playerIndex] + ". whole data: " + gameState);
-            foreach (JProperty levelName in gameState)
+            JToken levelData = GameStateManager.GetLevelData(AirConsole.instance.GetCustomDeviceState(0), playerDeviceIds[playerIndex]);
+            Debug.Log("HandleLevelData for device " + playerDeviceIds[playerIndex] + ". whole data: " + levelData);
+            foreach (JProperty levelName in levelData)
             {
-                if (gameState[levelName.Name]["completed"] != null && (bool)gameState[levelName.Name]["completed"] == true)
+                if (levelData[levelName.Name]["completed"] != null && (bool)levelData[levelName.Name]["completed"] == true)
                 {
                     if (completedLevels.ContainsKey(levelName.Name) == false)
                     {
                         // Assumes a completed level also has bestTime; the float cast throws
                         // otherwise.
-                        completedLevels.Add(levelName.Name, (float)gameState[levelName.Name]["bestTime"]);
+                        completedLevels.Add(levelName.Name, (float)levelData[levelName.Name]["bestTime"]);
                     }
-                    else if ((float)gameState[levelName.Name]["bestTime"] < completedLevels[levelName.Name])
+                    else if ((float)levelData[levelName.Name]["bestTime"] < completedLevels[levelName.Name])
                     {
-                        completedLevels[levelName.Name] = (float)gameState[levelName.Name]["bestTime"];
+                        completedLevels[levelName.Name] = (float)levelData[levelName.Name]["bestTime"];
                     }
                 }
             }

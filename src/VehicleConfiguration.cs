@@ -210,11 +210,11 @@ public class VehicleConfiguration : MonoBehaviour
     public void ColorAllRenderers(int skinIndex)
     {
         // All the collected renderers will have this material
-        Material[] colorIndex = new[] {tankMaterials[skinIndex]};
+        Material[] skinMaterials = new[] {tankMaterials[skinIndex]};
         // Apply changes to all materials
         for (int i = 0; i < allRenderersToColor.Count; i++)
         {
-            allRenderersToColor[i].materials = colorIndex;
+            allRenderersToColor[i].materials = skinMaterials;
         }
     }
 }
