@@ -12,8 +12,6 @@ public class AirConsoleInputIngame : MonoBehaviour
 	public List<int> deviceIdsPerPlayer = new List<int>();
 	private List<int> recentlyLeftDevices = new List<int>(); //we don't actually have to check which players left, the loading of a new scene will just despawn all of them at that point
 
-	private static  Dictionary<string, int> km;
-
 	// Use this for initialization
 	void Awake()
 	{
@@ -171,7 +169,7 @@ public class AirConsoleInputIngame : MonoBehaviour
 				if ((string)message["action"] == "self-destruct")// debug only
 				{
 					gameLogic.playerVehiclesByDeviceId[deviceId].GetHit(1000, causeOfDamage.SELFDESTRUCT, Vector3.zero, pvpDmgSource: null);
-					gameLogic.Pause(false, false, false); ;
+					gameLogic.Pause(false, false, false);
 					AirConsole.instance.SetCustomDeviceState(GameStateManager.NewScene(AirConsole.instance.GetCustomDeviceState(), "Ingame"));
 				}
 			}

@@ -293,7 +293,7 @@ public class Driver : MonoBehaviour
             drawTrails = false;
         }
 
-        if (grounded && groundedHit.collider != null && groundedHit.collider != null)
+        if (grounded && groundedHit.collider != null)
         {
             colliderNormal = groundedHit.normal;
         }

@@ -144,7 +144,7 @@ public class GameLogic : MonoBehaviour {
 	}
 
 	public void ShowAndHideCoins(bool[] data) {
-		//2.show collected coins and put into found dictionary (with "already found")
+		//show collected coins and put into found dictionary (with "already found")
 
 		string dataLog = string.Empty;
 		for (int i = 0; i < data.Length; i++) {

@@ -150,7 +150,7 @@ public class SceneController : MonoBehaviour {
             Time.timeScale = 1;
         }
         else {
-            AirConsole.instance.ShowAd(); ;
+            AirConsole.instance.ShowAd();
         }
     }
 
@@ -173,7 +173,7 @@ public class SceneController : MonoBehaviour {
     }
 
     private void OnLevelLoad(Scene scene, LoadSceneMode mode) {
-        RenderSettings.ambientLight = new Color(6.698113E-01f, 6.698113E-01f, 6.698113E-01f);
+        RenderSettings.ambientLight = new Color(0.6698113f, 0.6698113f, 0.6698113f);
 
         // sceneIsLoading is cleared 2 s after the load, blocking new loads while the fade-out
         // runs.

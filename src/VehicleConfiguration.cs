@@ -19,7 +19,7 @@ public class VehicleConfiguration : MonoBehaviour
     public GameObject[] tankArmorModels;
     public GameObject[] tankEngineModels;
 
-    // List of weapon types - in same order as Vehicle.WeaponCategory
+    // List of weapon types - in same order as WeaponType
     public List<GameObject[]> allWeaponModels = new List<GameObject[]>();
     public GameObject[] cannonModels;
     public GameObject[] gatlingModels;
